@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace PSADTPackageWizard.Model
+{
+    /// <summary>
+    /// A package is any folder that directly holds Deploy-Application.ps1.
+    /// </summary>
+    public class FilesystemPackageFinder : IPackageFinder
+    {
+        private const string PSADT_DEPLOY_APPLICATION_PS1 = "Deploy-Application.ps1";
+
+        public IEnumerable<string> FindAll(string location)
+        {
+            DirectoryInfo packagesLibrary = new DirectoryInfo(location);
+            if (!packagesLibrary.Exists) throw new DirectoryNotFoundException("The location doesn't exists ! Location:" + location);
+
+            IEnumerable<string> packageDirectories = new List<string>();
+            // The search goes through all subfolders, so nested packages are found too.
+            FileInfo[] allAppDeployScripts = packagesLibrary.GetFiles(PSADT_DEPLOY_APPLICATION_PS1, SearchOption.AllDirectories);
+            packageDirectories = allAppDeployScripts.Select(daf => daf.Directory.FullName).ToList();
+            return packageDirectories;
+        }
+    }
+}

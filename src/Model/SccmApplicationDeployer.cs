@@ -1,0 +1,73 @@
+using PSADT_GUI.Helpers;
+using PSADTPackageWizard.Helpers;
+using PSADTPackageWizard.Model;
+using System;
+using System.IO;
+
+namespace PSADTPackageWizard.Model
+{
+    /// <summary>
+    /// Builds one PowerShell command line that changes into the script's folder and runs the deploy
+    /// script with the import data as arguments.
+    /// </summary>
+    public class SccmApplicationDeployer
+    {
+        private PowershellExecuter _psExecuter;
+        private FileInfo _powershellImportScriptFile;
+
+        public SccmApplicationDeployer(string powershellImportScriptPath)
+        {
+            if (!File.Exists(powershellImportScriptPath))
+                throw new FileNotFoundException("The deploy script doesn't exists at path: " + powershellImportScriptPath);
+
+            _powershellImportScriptFile = new FileInfo(powershellImportScriptPath);
+            _psExecuter = new PowershellExecuter();
+        }
+
+        public PowershellExecutionResult DeployApplication(SccmApplicationImportData importData, string accountName, string accountPassword)
+        {
+            string deploymentMethod = importData.DeploymentMethod;
+            // The UI labels are mapped to the script's parameter values. Any other text is passed
+            // through unchanged.
+            if(importData.DeploymentMethod.Contains("On Demand"))
+                deploymentMethod = "OnDemand";
+            else if(importData.DeploymentMethod.Contains("Application Catalog"))
+            {
+                deploymentMethod = "AfterUserRequestAndAdminApproval";
+            }
+
+
+            // The script is run by a relative name, so the working directory must first be set to
+            // its folder.
+            string scriptOne = string.Format("cd '{0}'", EscapeArgument(_powershellImportScriptFile.Directory.FullName));
+
+            string script = 
+                string.Format(@"{0} -PackagePath '{1}' -CollectionName '{2}' -CollectionType '{3}' -DistributionPointGroupName '{4}' -DetectionCode '{5}' -DeploymentMethod '{6}' -AvailableAt '{7}' -AvailableEndsAt '{8}' -Account '{9}' -Password '{10}' -SccmServer '{11}' -SiteCode '{12}' -SccmContentPath '{13}'",
+                ".\\" + _powershellImportScriptFile.Name,
+                EscapeArgument(importData.PackagePath),
+                EscapeArgument(importData.IsDeviceCollection ? importData.DeviceCollection : importData.UserCollection),
+                importData.IsDeviceCollection ? "Device" : "User",
+                EscapeArgument(importData.DistributionPointGroup),
+                importData.DetectionCode.Replace("'", "\""),
+                EscapeArgument(deploymentMethod),
+                importData.AvailableAt.ToString(),
+                importData.AvailableEndsAt.ToString(),
+                EscapeArgument(accountName),
+                EscapeArgument(accountPassword),
+                EscapeArgument(importData.Server),
+                EscapeArgument(importData.SiteCode),
+                EscapeArgument(importData.ContentSharePath));
+
+            PowershellExecutionResult result = _psExecuter.ExecuteScript(scriptOne + ";" + script);
+
+            return result;
+        }
+
+        private static string EscapeArgument(string value)
+        {
+            // Inside a single-quoted PowerShell string, a quote is written as two quotes. For
+            // example, O'Neil becomes O''Neil.
+            return value == null ? value : value.Replace("'", "''");
+        }
+    }
+}
