@@ -142,7 +142,7 @@ namespace PSADTPackageWizard.Model
                     string temppath = Path.Combine(destDirName, subdir.Name);
 
                     // Copy the subdirectories.
-                    CopyDirectory(subdir.FullName, temppath, copySubDirs, false);
+                    CopyDirectory(subdir.FullName, temppath, copySubDirs, overWrite);
                 }
             }
         }

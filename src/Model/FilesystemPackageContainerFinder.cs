@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace PSADTPackageWizard.Model
 {
@@ -22,6 +23,11 @@ namespace PSADTPackageWizard.Model
             DirectoryInfo[] allDirectories = packagesLibrary.GetDirectories(ALL_FILESYSTEM_OBJECTS, SearchOption.AllDirectories);
             List<string> packageDirectories = allDirectories.Where(dir => DirectoryIsNotToolkitDirectory(dir) && DirectoryDoesNotContainFiles(dir)).Select(dir => dir.FullName).ToList();
             return packageDirectories;
+        }
+
+        public Task<IEnumerable<string>> FindAllAsync(string location)
+        {
+            return Task.Run(() => this.FindAll(location));
         }
 
         private bool DirectoryDoesNotContainFiles(DirectoryInfo dir)

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace PSADTPackageWizard.Model
 {
@@ -21,6 +22,11 @@ namespace PSADTPackageWizard.Model
             FileInfo[] allAppDeployScripts = packagesLibrary.GetFiles(PSADT_DEPLOY_APPLICATION_PS1, SearchOption.AllDirectories);
             packageDirectories = allAppDeployScripts.Select(daf => daf.Directory.FullName).ToList();
             return packageDirectories;
+        }
+
+        public Task<IEnumerable<string>> FindAllAsync(string location)
+        {
+            return Task.Run(() => this.FindAll(location));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 
 namespace PSADTPackageWizard.Model
 {
@@ -26,6 +27,11 @@ namespace PSADTPackageWizard.Model
             ReadPackageContent(readPackage);
             ReadReleaseNotes(readPackage);
             return readPackage;
+        }
+
+        public Task<Package> ReadAsync(string location)
+        {
+            return Task.Run(() => this.Read(location));
         }
 
         private void SetParentChildRelationship(PackageContainer container, Package readPackage)

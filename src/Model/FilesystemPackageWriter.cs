@@ -429,7 +429,7 @@ namespace PSADTPackageWizard.Model
                 string path = Path.Combine(filesLocation.FullName, directory.Name);
                 // overwriteFiles is false here, unlike the first write. The target name was
                 // checked against the current folders above.
-                FileService.CopyDirectory(directory.FullName, path, copySubDirs: true, overwriteFiles: false);
+                FileService.CopyDirectory(directory.FullName, path, copySubDirs: true, overWrite: false);
                 directoriesToCopy.Add(new DirectoryInfo(path));
             }
 

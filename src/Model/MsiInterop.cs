@@ -39,7 +39,7 @@ namespace PSADTPackageWizard.Model
             if (!this.File.Exists)
                 throw new Exception("The path to the .msi msiFile doesn't exists!");
 
-            this.Properties = MSIReader.ReadAllProperties(this.File);
+            this.Properties = MsiReader.ReadAllProperties(this.File);
         }
 
         public override bool Equals(object obj)
@@ -57,7 +57,7 @@ namespace PSADTPackageWizard.Model
         }
     }
 
-    public class MSIReader
+    public class MsiReader
     {
         private static readonly int ERROR_MORE_DATA = 234;
 

@@ -1,4 +1,3 @@
-using PSADT_GUI.Helpers;
 using System;
 using System.Collections.ObjectModel;
 

@@ -1,5 +1,3 @@
-using PSADT_GUI.Helpers;
-using PSADTPackageWizard.Helpers;
 using PSADTPackageWizard.Model;
 using System;
 using System.IO;

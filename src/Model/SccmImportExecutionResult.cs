@@ -1,6 +1,5 @@
 using PSADTPackageWizard.Model;
 using System.Xml.Serialization;
-using PSADT_GUI.Helpers;
 
 namespace PSADTPackageWizard.Model
 {

@@ -1,4 +1,3 @@
-using PSADT_GUI.Helpers;
 
 namespace PSADTPackageWizard.Model
 {

@@ -6,15 +6,6 @@ using System.Diagnostics;
 
 namespace PSADTPackageWizard.View {
     /// <summary>
-    /// Lets startup code report progress to the splash screen and then dismiss it.
-    /// </summary>
-    public interface ISplashScreen {
-        void AddMessage(string message);
-
-        void LoadComplete();
-    }
-
-    /// <summary>
     /// Interaction logic for SplashScreenWindow.xaml
     /// </summary>
     public partial class SplashScreenWindow : Window, ISplashScreen {

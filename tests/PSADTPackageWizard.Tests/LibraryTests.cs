@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using PSADTPackageWizard.Model;
+using Xunit;
+
+namespace PSADTPackageWizard.Tests
+{
+    public class LibraryTests
+    {
+        [Fact]
+        public async System.Threading.Tasks.Task NewPackageIsWrittenAndFound()
+        {
+            using (var folder = new TestToolkit())
+            {
+                var source = Path.Combine(folder.Folder("Source"), "setup.txt");
+                File.WriteAllText(source, "setup");
+                var package = new Package(new PSADToolkit(folder.ToolkitPath)) { PackageName = "Contoso_Notes", ReleaseNotes = "First release" };
+                package.Files.Add(new FileInfo(source));
+                package.DeploymentScript.AppVendor.Value = "Contoso";
+                package.DeploymentScript.RefreshScriptCode();
+                var library = folder.Folder("Library");
+
+                await new FilesystemPackageWriter().WriteAsync(package, Path.Combine(library, "Office"));
+
+                var packagePath = Path.Combine(library, "Office", "Contoso_Notes");
+                Assert.Equal(packagePath, package.Directory.FullName);
+                Assert.True(File.Exists(Path.Combine(packagePath, "Deploy-Application.exe")));
+                Assert.True(File.Exists(Path.Combine(packagePath, "AppDeployToolkit", "AppDeployToolkitMain.ps1")));
+                Assert.True(File.Exists(Path.Combine(packagePath, "Files", "setup.txt")));
+                Assert.Contains("[string]$appVendor = \"Contoso\"", File.ReadAllText(Path.Combine(packagePath, "Deploy-Application.ps1")));
+                var releaseNotes = File.ReadAllText(Path.Combine(packagePath, "ReleaseNotes.txt"));
+                Assert.StartsWith("First release", releaseNotes);
+                Assert.Contains("setup.txt", releaseNotes);
+                Assert.Equal(packagePath, package.Toolkit.Directory.FullName);
+
+                Assert.Equal(new[] { packagePath }, await new FilesystemPackageFinder().FindAllAsync(library));
+                Assert.Contains(Path.Combine(library, "Office"), new FilesystemPackageContainerFinder().FindAll(library));
+            }
+        }
+
+        [Fact]
+        public void FindersRejectAMissingLibrary()
+        {
+            var missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Assert.Throws<DirectoryNotFoundException>(() => new FilesystemPackageFinder().FindAll(missing));
+            Assert.Throws<DirectoryNotFoundException>(() => new FilesystemPackageContainerFinder().FindAll(missing));
+        }
+
+        [Fact]
+        public void MultiKeyDictionaryFindsByEitherKeyAndKeepsOrder()
+        {
+            var dictionary = new MultiKeyDictionary<Guid, string, string>();
+            Guid first = Guid.NewGuid(), second = Guid.NewGuid();
+            dictionary.Add(first, "/a", "A");
+            dictionary.Add(second, "/b", "B");
+
+            string found;
+            Assert.True(dictionary.TryGetValue("/b", out found));
+            Assert.Equal("B", found);
+            Assert.Equal(new[] { "A", "B" }, dictionary.Values);
+
+            dictionary.Values.RemoveAt(0);
+            Assert.Equal(2, dictionary.Count);
+            Assert.True(dictionary.Remove(first));
+            Assert.False(dictionary.TryGetValue("/a", out found));
+            Assert.False(dictionary.ContainsKey(first));
+            Assert.Throws<ArgumentException>(() => dictionary.Add(Guid.NewGuid(), "/b", "C"));
+        }
+
+        [Fact]
+        public void RunbookSavesAndLoadsItsPackages()
+        {
+            using (var folder = new TestToolkit())
+            {
+                var document = new XmlDocument();
+                var element = document.CreateElement("Runbook");
+                document.AppendChild(element);
+                var runbook = new Runbook(element) { Name = "Office", Description = "Office packages" };
+                runbook.AddPackage(new Package(folder.ToolkitPath));
+                runbook.Save();
+
+                var loaded = new Runbook(element);
+                loaded.Load();
+                Assert.Equal("Office", loaded.Name);
+                Assert.Equal("Office packages", loaded.Description);
+                Assert.Equal(folder.ToolkitPath, loaded.Packages.Single().Directory.FullName);
+
+                Directory.Delete(folder.ToolkitPath, true);
+                var broken = new Runbook(element);
+                Assert.Throws<Exception>(() => broken.Load());
+                Assert.Empty(broken.Packages);
+            }
+        }
+    }
+}
