@@ -17,6 +17,7 @@ namespace PSADTPackageWizard.View {
         /// </summary>
         public LicenseWindow() {
             InitializeComponent();
+            LoadLicenseText();
         }
 
         private void LoadLicenseText() {
@@ -34,7 +35,7 @@ namespace PSADTPackageWizard.View {
         }
 
         /// <summary>
-        /// ShowDialog returns true; the agree check box is read only by code outside this class.
+        /// ShowDialog returns true; the XAML enables Start only while the agree check box is checked.
         /// </summary>
         private void Start_Click(object sender, System.Windows.RoutedEventArgs e) {
             DialogResult = true;
