@@ -42,6 +42,40 @@ namespace PSADTPackageWizard.Tests
         }
 
         [Fact]
+        public void ExistingPackageIsUpdatedInPlace()
+        {
+            using (var folder = new TestToolkit())
+            {
+                var source = folder.Folder("Source");
+                File.WriteAllText(Path.Combine(source, "old.txt"), "old");
+                File.WriteAllText(Path.Combine(source, "new.txt"), "new");
+                var setup = Directory.CreateDirectory(Path.Combine(source, "Setup"));
+                File.WriteAllText(Path.Combine(setup.FullName, "setup.ini"), "ini");
+                var package = new Package(new PSADToolkit(folder.ToolkitPath)) { PackageName = "Notes" };
+                package.Files.Add(new FileInfo(Path.Combine(source, "old.txt")));
+                var writer = new FilesystemPackageWriter();
+                writer.Write(package, folder.Folder("Library"));
+                package.Identity.Path = package.Directory.FullName;
+
+                package.Files.Clear();
+                package.Files.Add(new FileInfo(Path.Combine(source, "new.txt")));
+                package.Directories.Add(setup);
+                package.ReleaseNotes = "Second release";
+                package.DeploymentScript.AppName.Value = "Notes";
+                package.DeploymentScript.RefreshScriptCode();
+                writer.Write(package);
+
+                var files = Path.Combine(package.Directory.FullName, "Files");
+                Assert.False(File.Exists(Path.Combine(files, "old.txt")));
+                Assert.True(File.Exists(Path.Combine(files, "new.txt")));
+                Assert.True(File.Exists(Path.Combine(files, "Setup", "setup.ini")));
+                Assert.Equal(new[] { Path.Combine(files, "new.txt") }, package.Files.Select(f => f.FullName));
+                Assert.StartsWith("Second release", File.ReadAllText(Path.Combine(package.Directory.FullName, "ReleaseNotes.txt")));
+                Assert.Contains("[string]$appName = \"Notes\"", File.ReadAllText(Path.Combine(package.Directory.FullName, "Deploy-Application.ps1")));
+            }
+        }
+
+        [Fact]
         public void FindersRejectAMissingLibrary()
         {
             var missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));

@@ -30,8 +30,9 @@ namespace PSADTPackageWizard.View.UserControls
             {
                 // The original source is the innermost element hit, such as a text block inside a
                 // cell, so the walk up the visual tree finds the row that owns it; a press outside
-                // any row yields null here.
+                // any row, such as on a header or the scroll bar, is left to the grid.
                 var row = GetVisualParentByType((System.Windows.FrameworkElement)e.OriginalSource, typeof(DataGridRow)) as DataGridRow;
+                if (row == null) return;
                 row.IsSelected = !row.IsSelected;
                 e.Handled = true;
             }
