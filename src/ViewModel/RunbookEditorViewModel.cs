@@ -199,10 +199,9 @@ namespace PSADTPackageWizard.ViewModel
         private void InitCommand()
         {
             RemovePackageCommand = new DelegateCommand((param) => OnRemovePackageCommand(param));
-            SaveRunbookCommand = new DelegateCommand((param) => OnSaveRunbookCommand());
+            SaveRunbookCommand = new DelegateCommand((param) => OnSaveRunbookCommand(), (param) => OnCanSaveRunbookCommand());
             CancelCommand = new DelegateCommand((param) => OnCancelCommand());
-            // Only the execution command has a can-execute check; Save and Cancel are always
-            // enabled here.
+            // Save and the execution command have can-execute checks; Cancel is always enabled.
             ShowRunbookExecutionCommand = new DelegateCommand((param) => OnShowRunbookExecutionCommand(), (param) => OnCanShowRunbookExecution());
         }
 
