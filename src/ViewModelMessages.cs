@@ -32,6 +32,7 @@ namespace PSADTPackageWizard
         ImportPackageInSccm,
         ImportPackageInSccmCanceled,
         DeployPackageInSccm,
-        DeployPackageInSccmCanceled
+        DeployPackageInSccmCanceled,
+        SccmSettingsLoaded
     }
 }

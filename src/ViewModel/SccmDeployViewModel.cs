@@ -1,35 +1,28 @@
 using PSADTPackageWizard.Model;
-using System.Collections.ObjectModel;
 
 namespace PSADTPackageWizard.ViewModel
 {
     /// <summary>
-    /// Collects the packages that the package library sends to SCCM deploy.
+    /// Deploys the packages that the package library sends: like the import, and validated as a
+    /// deployment, then run through the deploy script.
     /// </summary>
-    public class SccmDeployViewModel : BaseChildViewModel
+    public class SccmDeployViewModel : SccmImportViewModel
     {
-        ObservableCollection<SccmImportPackage> _packages;
+        /// <summary>
+        /// SccmApplicationDeployer maps the labels with "On Demand" and "Application Catalog" to
+        /// the script's methods; the catalog serves users only.
+        /// </summary>
+        public string[] DeviceDeploymentMethods { get; } = { "Required", "Available - On Demand" };
+        public string[] UserDeploymentMethods { get; } = { "Required", "Available - On Demand", "Available - Application Catalog (approval required)" };
 
-        public ObservableCollection<SccmImportPackage> Packages
+        public SccmDeployViewModel(BaseParentViewModel parentViewModel)
+            : base(parentViewModel, ViewModelMessages.DeployPackageInSccm, ViewModelMessages.DeployPackageInSccmCanceled, "deploy")
         {
-            get { return _packages; }
-            set
-            {
-                _packages = value;
-                NotifyPropertyChanged("Packages");
-            }
         }
 
-        public SccmDeployViewModel(BaseParentViewModel parentViewModel) : base(parentViewModel)
+        protected override PowershellExecutionResult Run(SccmApplicationImportData data, string account, string password)
         {
-            parentViewModel.AddChildViewModel(this);
-            Packages = new ObservableCollection<SccmImportPackage>();
-
-            Communicator.Register(new ViewModelMessage(ViewModelMessages.DeployPackageInSccm), (packageObj) =>
-            {
-                Package package = packageObj as Package;
-                if (package != null) Packages.Add(new SccmImportPackage(package));
-            });
+            return new SccmApplicationDeployer(ScriptPath("SccmDeployApplication.ps1")).DeployApplication(data, account, password);
         }
     }
 }

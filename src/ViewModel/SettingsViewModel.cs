@@ -308,6 +308,9 @@ namespace PSADTPackageWizard.ViewModel
                 }
 
 
+                // The SCCM views read their defaults from this view model.
+                Communicator.NotifyRegistered(new ViewModelMessage(ViewModelMessages.SccmSettingsLoaded), this);
+
                 if (Directory.Exists(ToolkitPath))
                 {
                     Toolkit = new PSADToolkit(ToolkitPath);
