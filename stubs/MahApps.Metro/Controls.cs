@@ -33,12 +33,13 @@ namespace MahApps.Metro.Controls
 
         public FlyoutsControl Flyouts { get; }
 
-        protected override void OnContentChanged(object oldContent, object newContent)
+        /// <summary>
+        /// Once the XAML has set the content, it moves into the panel beside the flyouts.
+        /// </summary>
+        protected override void OnInitialized(EventArgs e)
         {
-            base.OnContentChanged(oldContent, newContent);
-            if (newContent == _host) return;
-            if (_content != null) _host.Children.Remove(_content);
-            _content = newContent as UIElement;
+            base.OnInitialized(e);
+            _content = Content as UIElement;
             Content = _host;
             if (_content != null) _host.Children.Add(_content);
         }
@@ -74,8 +75,15 @@ namespace MahApps.Metro.Controls
         public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register(
             nameof(IsOpen), typeof(bool), typeof(Flyout), new PropertyMetadata(false, OnIsOpenChanged));
 
+        const string FlyoutTemplate =
+            "<ControlTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' TargetType='HeaderedContentControl'>" +
+            "<Border Background='{TemplateBinding Background}' Padding='{TemplateBinding Padding}' BorderBrush='Gray' BorderThickness='1'>" +
+            "<DockPanel><ContentPresenter DockPanel.Dock='Top' ContentSource='Header' TextElement.FontSize='16' Margin='0,0,0,8' />" +
+            "<ContentPresenter /></DockPanel></Border></ControlTemplate>";
+
         public Flyout()
         {
+            Template = (ControlTemplate)XamlReader.Parse(FlyoutTemplate);
             Visibility = Visibility.Collapsed;
             Background = SystemColors.WindowBrush;
             Padding = new Thickness(8);
