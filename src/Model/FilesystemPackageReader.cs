@@ -45,7 +45,7 @@ namespace PSADTPackageWizard.Model
             readPackage.DeploymentScript = new PSADTDeploymentScript(Path.Combine(readPackage.Directory.FullName, readPackage.Toolkit.DeploymentScriptTemplateFile.Name));
         }
 
-        private void ReadPackageName(Package readPackage)
+        internal static void ReadPackageName(Package readPackage)
         {
             // Check whether packageName has a suffix like '-Win7x86'
             Regex packageSuffix = new Regex(@"-[a-zA-Z\d]+$");

@@ -174,13 +174,13 @@ namespace PSADTPackageWizard.Model
             }
 
             var reloaded = _packageReader.Read(package.Directory.FullName);
-            reloaded.Identity = new FilesystemEntityID(package.Identity.ID, package.Identity.Path);
-            reloaded.Identity.Path = package.Directory.FullName;
+            package.Identity = new FilesystemEntityID(package.Identity.ID, package.Identity.Path);
+            package.Identity.Path = package.Directory.FullName;
             package.Directory = new DirectoryInfo(package.Directory.FullName);
             package.Files = reloaded.Files;
             package.SupportFiles = reloaded.SupportFiles;
             package.Directories = reloaded.Directories;
-            package.PackageName = reloaded.PackageName;
+            package.PackageName = reloaded.Name;
             package.PackageType = reloaded.PackageType;
             package.NameSuffix = reloaded.NameSuffix;
             package.ReleaseNotes = reloaded.ReleaseNotes;

@@ -107,6 +107,7 @@ namespace PSADTPackageWizard.Model
                 if (!Directory.Exists(packagePath)) throw new Exception("Loading package from runbook failed. The package path doesn't exist anymore!");
 
                 Package package = new Package(packagePath);
+                FilesystemPackageReader.ReadPackageName(package);
                 loadedPackages.Add(package);
             }
 

@@ -113,16 +113,20 @@ namespace PSADTPackageWizard.Tests
                 var element = document.CreateElement("Runbook");
                 document.AppendChild(element);
                 var runbook = new Runbook(element) { Name = "Office", Description = "Office packages" };
-                runbook.AddPackage(new Package(folder.ToolkitPath));
+                var packagePath = Path.Combine(folder.Root, "Office-x64");
+                Directory.Move(folder.ToolkitPath, packagePath);
+                runbook.AddPackage(new Package(packagePath));
                 runbook.Save();
 
                 var loaded = new Runbook(element);
                 loaded.Load();
                 Assert.Equal("Office", loaded.Name);
                 Assert.Equal("Office packages", loaded.Description);
-                Assert.Equal(folder.ToolkitPath, loaded.Packages.Single().Directory.FullName);
+                Assert.Equal(packagePath, loaded.Packages.Single().Directory.FullName);
+                Assert.Equal("Office", loaded.Packages.Single().Name);
+                Assert.Equal("Office-x64", loaded.Packages.Single().PackageName);
 
-                Directory.Delete(folder.ToolkitPath, true);
+                Directory.Delete(packagePath, true);
                 var broken = new Runbook(element);
                 Assert.Throws<Exception>(() => broken.Load());
                 Assert.Empty(broken.Packages);
