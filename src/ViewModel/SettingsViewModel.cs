@@ -377,12 +377,12 @@ namespace PSADTPackageWizard.ViewModel
                         // such as a subfolder or the parent that holds Deploy-Application.exe. Its
                         // result is what gets stored.
                         String checkedToolkitFolderPath = CheckToolkitFolder(selectedToolkitDirectoryPath);
+
+                        // Any failure from here on falls back to the last saved toolkit, and
+                        // ToolkitPath in the XML keeps its value.
+                        Toolkit = new PSADToolkit(checkedToolkitFolderPath);
                         if (checkedToolkitFolderPath != ToolkitPath)
                             ToolkitPath = checkedToolkitFolderPath;
-
-                        // Any failure from here on falls back to the last saved toolkit.
-                        // ToolkitPath in the XML keeps the new value, however.
-                        Toolkit = new PSADToolkit(ToolkitPath);
                         
                     }
                     catch (UnauthorizedAccessException)
@@ -530,10 +530,9 @@ namespace PSADTPackageWizard.ViewModel
                     }
                     
                     String checkedToolkitFolderPath = CheckToolkitFolder(selectedToolkitDirectoryPath);
+                    Toolkit = new PSADToolkit(checkedToolkitFolderPath);
                     if (checkedToolkitFolderPath != ToolkitPath)
                         ToolkitPath = checkedToolkitFolderPath;
-
-                    Toolkit = new PSADToolkit(ToolkitPath);
                     
                 }
                 catch (UnauthorizedAccessException)
