@@ -1311,7 +1311,7 @@ namespace PSADTPackageWizard.ViewModel
             {
                 this.ShowingDashboard = true;
                 this.ShowingPackageWizard = false;
-                this.ShowingPackageLibrary = false;
+                this.ShowingPackageLibrary = true;
                 this.ShowingSccmPackageImport = false;
                 this.ShowingSccmPackageDeployment = false;
             });
@@ -1357,7 +1357,7 @@ namespace PSADTPackageWizard.ViewModel
             {
                 this.ShowingDashboard = true;
                 this.ShowingPackageWizard = false;
-                this.ShowingPackageLibrary = false;
+                this.ShowingPackageLibrary = true;
                 this.ShowingSccmPackageImport = false;
                 this.ShowingSccmPackageDeployment = false;
             });
