@@ -72,10 +72,9 @@ namespace PSADTPackageWizard.Model
 
             // Create Cache(<Type>) node if it does not exist
             string cacheXpath = string.Format("//Caches[1]/Cache[@Type={0}]", ToXPathLiteral(type));
-            // Searched relative to the cache node but with "//", so it can match an entry under
-            // another Cache type.
-            string cacheEntryXpath = string.Format("//CacheEntry[@Name={0}]", ToXPathLiteral(name));
-            string cachedValueXpath = string.Format("//CacheEntryValue[text()={0}]", ToXPathLiteral(value));
+            // Searched among the children of the cache node and of its entry.
+            string cacheEntryXpath = string.Format("CacheEntry[@Name={0}]", ToXPathLiteral(name));
+            string cachedValueXpath = string.Format("CacheEntryValue[text()={0}]", ToXPathLiteral(value));
 
             XmlElement cache = this._xmlDocument.SelectSingleNode(cacheXpath) as XmlElement;
             if (cache == null)
@@ -143,7 +142,7 @@ namespace PSADTPackageWizard.Model
             XmlElement cache = this._xmlDocument.SelectSingleNode(cacheXpath) as XmlElement;
             // Setting InnerText to empty removes every child but keeps the Cache element and its
             // Type attribute.
-            cache.InnerText = "";
+            if (cache != null) cache.InnerText = "";
             Save();
         }
 
@@ -151,7 +150,7 @@ namespace PSADTPackageWizard.Model
         {                   
             string cacheEntryXpath = string.Format("//CacheEntry[@Name={0}]", ToXPathLiteral(name));
             XmlElement cacheEntry = this._xmlDocument.SelectSingleNode(cacheEntryXpath) as XmlElement;
-            cacheEntry.RemoveAll();
+            if (cacheEntry != null) cacheEntry.RemoveAll();
             Save();
         }
 

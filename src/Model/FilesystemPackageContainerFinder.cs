@@ -21,7 +21,7 @@ namespace PSADTPackageWizard.Model
 
             DirectoryInfo packagesLibrary = new DirectoryInfo(location);
             DirectoryInfo[] allDirectories = packagesLibrary.GetDirectories(ALL_FILESYSTEM_OBJECTS, SearchOption.AllDirectories);
-            List<string> packageDirectories = allDirectories.Where(dir => DirectoryIsNotToolkitDirectory(dir) && DirectoryDoesNotContainFiles(dir)).Select(dir => dir.FullName).ToList();
+            List<string> packageDirectories = allDirectories.Where(dir => DirectoryIsNotToolkitDirectory(dir, packagesLibrary) && DirectoryDoesNotContainFiles(dir)).Select(dir => dir.FullName).ToList();
             return packageDirectories;
         }
 
@@ -36,11 +36,11 @@ namespace PSADTPackageWizard.Model
             return filesInDir == 0;
         }
 
-        private bool DirectoryIsNotToolkitDirectory(DirectoryInfo dir)
+        private bool DirectoryIsNotToolkitDirectory(DirectoryInfo dir, DirectoryInfo packagesLibrary)
         {
-            // A substring test on the full path, so a folder whose name only begins with "Files",
-            // such as "FilesOld", is excluded as well.
-            return !dir.FullName.Contains("\\AppDeployToolkit") && !dir.FullName.Contains("\\Files") && !dir.FullName.Contains("\\SupportFiles");
+            // Only the folder names below the library root are tested, each as a whole name.
+            string[] folderNames = dir.FullName.Substring(packagesLibrary.FullName.Length).Split(Path.DirectorySeparatorChar);
+            return !folderNames.Contains("AppDeployToolkit") && !folderNames.Contains("Files") && !folderNames.Contains("SupportFiles");
         }
     }
 }

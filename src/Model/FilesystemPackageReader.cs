@@ -20,10 +20,11 @@ namespace PSADTPackageWizard.Model
             DirectoryInfo parentsContainerDirectory = applicationDirectory.Parent;
             PackageContainer parentContainer = new PackageContainer(parentsContainerDirectory);
 
-            ReadPackageName(readPackage);
-            // The calls run in this order although ReadPackageName reads DeploymentScript, which
-            // ParseDeploymentScript sets afterwards.
+            SetParentChildRelationship(parentContainer, readPackage);
+            // The package's own script is parsed first, because ReadPackageName reads its package
+            // type.
             ParseDeploymentScript(readPackage);
+            ReadPackageName(readPackage);
             ReadPackageContent(readPackage);
             ReadReleaseNotes(readPackage);
             return readPackage;

@@ -130,14 +130,14 @@ namespace PSADTPackageWizard.Model
         }
 
         /// <summary>
-        /// The suffix uses a 12-hour "hh" format, for example "-ClonedAt20240102030405". The file
+        /// The suffix uses a 24-hour "HH" format, for example "-ClonedAt20240102150405". The file
         /// collections are shared with the source package rather than copied.
         /// </summary>
         public Package Clone(Package packageToClone)
         {
             var packageClone = new Package(packageToClone.Toolkit);
 
-            var cloneSuffix = "-ClonedAt" + DateTime.Now.ToString("yyyyMMddhhmmss");
+            var cloneSuffix = "-ClonedAt" + DateTime.Now.ToString("yyyyMMddHHmmss");
             string possibleNewDirectoryPath = packageToClone.Directory.FullName + cloneSuffix;
             packageClone.Directory = new DirectoryInfo(possibleNewDirectoryPath);
             packageClone.Files = packageToClone.Files;

@@ -29,6 +29,21 @@ namespace PSADTPackageWizard.Model
                 var oldPath = package.Identity.Path;
                 var newPath = package.Container.Directory.FullName;
 
+                // When only the letter case of the name changed, the new folder may be the old one
+                // on a case-insensitive file system. The old folder is moved aside first, and the
+                // model's paths into it follow, so it is still the copy source.
+                if (string.Equals(Path.Combine(newPath, package.PackageName), oldPath, StringComparison.OrdinalIgnoreCase))
+                {
+                    var movedPath = oldPath + ".renaming";
+                    Directory.Move(oldPath, movedPath);
+                    Func<string, string> moved = path => path.StartsWith(oldPath) ? movedPath + path.Substring(oldPath.Length) : path;
+                    package.Files = new ObservableCollection<FileInfo>(package.Files.Select(file => new FileInfo(moved(file.FullName))));
+                    package.SupportFiles = new ObservableCollection<FileInfo>(package.SupportFiles.Select(file => new FileInfo(moved(file.FullName))));
+                    package.Directories = new ObservableCollection<DirectoryInfo>(package.Directories.Select(directory => new DirectoryInfo(moved(directory.FullName))));
+                    package.Toolkit = new PSADToolkit(moved(package.Toolkit.Directory.FullName));
+                    oldPath = movedPath;
+                }
+
                 // The full write must come before the delete. After a previous write the toolkit,
                 // files and folders in the model point into the old package folder, so they are
                 // the copy sources.
@@ -304,10 +319,9 @@ namespace PSADTPackageWizard.Model
                 bool fileStillHere = false;
                 foreach (var packageFile in package.SupportFiles)
                 {
-                    // Unlike UpdateFiles, this matches by name only. A model entry from outside
-                    // the package whose name already exists here is neither copied nor re-pointed,
-                    // and it keeps its outside path.
-                    if (packageFile.Name == file.Name)
+                    // As in UpdateFiles, matching uses the full path, so a model entry from outside
+                    // the package replaces a file of the same name.
+                    if (packageFile.FullName == file.FullName)
                     {
                         fileStillHere = true;
                         break;
@@ -325,7 +339,7 @@ namespace PSADTPackageWizard.Model
                 bool fileAlreadyHere = false;
                 foreach (FileInfo file in currentFilesInContainer)
                 {
-                    if (fileInModel.Name == file.Name)
+                    if (fileInModel.FullName == file.FullName)
                     {
                         fileAlreadyHere = true;
                         break;

@@ -93,6 +93,7 @@ namespace PSADTPackageWizard.Model
             IntPtr databaseHandle = IntPtr.Zero;
             IntPtr viewHandle = IntPtr.Zero;
             IntPtr recordHandle = IntPtr.Zero;
+            IntPtr parameterHandle = IntPtr.Zero;
 
             try
             {
@@ -100,12 +101,12 @@ namespace PSADTPackageWizard.Model
                 uint er = MsiReader.MsiOpenDatabase(msiFile.FullName, IntPtr.Zero, out databaseHandle);
 
                 // The single record field supplies the value for the "?" parameter in the query.
-                recordHandle = MsiReader.MsiCreateRecord(1);
-                MsiReader.MsiRecordSetString(recordHandle, 1, propertyName);
+                parameterHandle = MsiReader.MsiCreateRecord(1);
+                MsiReader.MsiRecordSetString(parameterHandle, 1, propertyName);
 
                 int er2 = MsiReader.MsiDatabaseOpenViewW(databaseHandle, sql, out viewHandle);
 
-                int er3 = MsiReader.MsiViewExecute(viewHandle, recordHandle);
+                int er3 = MsiReader.MsiViewExecute(viewHandle, parameterHandle);
 
                 uint err = MsiReader.MsiViewFetch(viewHandle, out recordHandle);
                 // recordHandle now points to the row returned from the query
@@ -115,6 +116,7 @@ namespace PSADTPackageWizard.Model
             {
                 //close all open handles
                 uint er1 = MsiReader.MsiCloseHandle(recordHandle);
+                MsiReader.MsiCloseHandle(parameterHandle);
                 uint er4 = MsiReader.MsiCloseHandle(viewHandle);
                 uint er5 = MsiReader.MsiCloseHandle(databaseHandle);
             }
@@ -140,6 +142,7 @@ namespace PSADTPackageWizard.Model
                 int er2 = MsiReader.MsiDatabaseOpenViewW(databaseHandle, sql, out viewHandle);
 
                 int er3 = MsiReader.MsiViewExecute(viewHandle, recordHandle);
+                MsiReader.MsiCloseHandle(recordHandle);
 
                 bool noMoreData = false;
 
@@ -154,6 +157,8 @@ namespace PSADTPackageWizard.Model
                     // Empty names are skipped. For duplicate names, the first value read is kept.
                     if (key != "" && !propertyTable.ContainsKey(key))
                         propertyTable.Add(key, val);
+                    MsiReader.MsiCloseHandle(recordHandle);
+                    recordHandle = IntPtr.Zero;
                 }
             }
             finally

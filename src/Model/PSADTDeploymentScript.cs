@@ -546,9 +546,7 @@ namespace PSADTPackageWizard.Model
             Regex regexInstallationScriptCode = new Regex(@"#?#\*\sINSTALLATION(.*?)(#?#\*=+)(?<InstallationContent>.*?)(#?#\*=+)", RegexOptions.Singleline);
             Match matchInstallationScriptCode = regexInstallationScriptCode.Match(ScriptCode);
 
-            // Unlike the other sections, this one is trimmed of tabs as well as newlines at the
-            // start, so any leading indentation of its first line is lost.
-            InstallationScriptCode = matchInstallationScriptCode.Groups["InstallationContent"].Value.Trim(trimChars.ToArray());
+            InstallationScriptCode = matchInstallationScriptCode.Groups["InstallationContent"].Value.Trim(Environment.NewLine.ToCharArray());
             InstallationScriptCode = InstallationScriptCode.TrimEnd(trimChars.ToArray());
             InstallationScriptCode += new String(trimChars.ToArray());
 
@@ -738,11 +736,11 @@ namespace PSADTPackageWizard.Model
             Match preInstallationMatch = preInstallationRegex.Match(ScriptCode);
             currentScriptCodePart = preInstallationMatch.Groups["PreInstallationContent"].Value;
 
-            if (currentScriptCodePart.Trim(Environment.NewLine.ToCharArray()) != PreInstallationScriptCode)
+            if (currentScriptCodePart != "" && currentScriptCodePart.Trim(Environment.NewLine.ToCharArray()) != PreInstallationScriptCode)
             {
-                // String.Replace swaps every occurrence of the old body text. An empty or repeated
-                // body would also change other places in the script. The new body is framed by
-                // blank lines.
+                // String.Replace swaps every occurrence of the old body text, so a repeated body
+                // would also change other places in the script. A section that is missing or
+                // empty is left as it is. The new body is framed by blank lines.
                 newScriptCode = newScriptCode.Replace(currentScriptCodePart, doubleNewLineFormat + PreInstallationScriptCode.Trim(Environment.NewLine.ToCharArray()) + doubleNewLineFormat);
             }
             #endregion
@@ -752,7 +750,7 @@ namespace PSADTPackageWizard.Model
             Match installationMatch = installationRegex.Match(ScriptCode);
             currentScriptCodePart = installationMatch.Groups["InstallationContent"].Value;
 
-            if (currentScriptCodePart.Trim(Environment.NewLine.ToCharArray()) != InstallationScriptCode)
+            if (currentScriptCodePart != "" && currentScriptCodePart.Trim(Environment.NewLine.ToCharArray()) != InstallationScriptCode)
             {
                 newScriptCode = newScriptCode.Replace(currentScriptCodePart, doubleNewLineFormat + InstallationScriptCode.Trim(Environment.NewLine.ToCharArray()) + doubleNewLineFormat);
             }
@@ -763,7 +761,7 @@ namespace PSADTPackageWizard.Model
             Match postInstallationMatch = postInstallationRegex.Match(ScriptCode);
             currentScriptCodePart = postInstallationMatch.Groups["PostInstallationContent"].Value;
 
-            if (currentScriptCodePart.Trim(Environment.NewLine.ToCharArray()) != PostInstallationScriptCode)
+            if (currentScriptCodePart != "" && currentScriptCodePart.Trim(Environment.NewLine.ToCharArray()) != PostInstallationScriptCode)
             {
                 newScriptCode = newScriptCode.Replace(currentScriptCodePart, doubleNewLineFormat + PostInstallationScriptCode.Trim(Environment.NewLine.ToCharArray()) + doubleNewLineFormat);
             }
@@ -774,7 +772,7 @@ namespace PSADTPackageWizard.Model
             Match preUninstallationMatch = preUninstallationRegex.Match(ScriptCode);
             currentScriptCodePart = preUninstallationMatch.Groups["PreUninstallationContent"].Value;
 
-            if (currentScriptCodePart.Trim(Environment.NewLine.ToCharArray()) != PreUninstallationScriptCode)
+            if (currentScriptCodePart != "" && currentScriptCodePart.Trim(Environment.NewLine.ToCharArray()) != PreUninstallationScriptCode)
             {
                 newScriptCode = newScriptCode.Replace(currentScriptCodePart, doubleNewLineFormat + PreUninstallationScriptCode.Trim(Environment.NewLine.ToCharArray()) + doubleNewLineFormat);
             }
@@ -785,7 +783,7 @@ namespace PSADTPackageWizard.Model
             Match uninstallationMatch = uninstallationRegex.Match(ScriptCode);
             currentScriptCodePart = uninstallationMatch.Groups["UninstallationContent"].Value;
 
-            if (currentScriptCodePart.Trim(Environment.NewLine.ToCharArray()) != UninstallationScriptCode)
+            if (currentScriptCodePart != "" && currentScriptCodePart.Trim(Environment.NewLine.ToCharArray()) != UninstallationScriptCode)
             {
                 newScriptCode = newScriptCode.Replace(currentScriptCodePart, doubleNewLineFormat + UninstallationScriptCode.Trim(Environment.NewLine.ToCharArray()) + doubleNewLineFormat);
             }
@@ -796,7 +794,7 @@ namespace PSADTPackageWizard.Model
             Match postUninstallationMatch = postUninstallationRegex.Match(ScriptCode);
             currentScriptCodePart = postUninstallationMatch.Groups["PostUninstallationContent"].Value;
 
-            if (currentScriptCodePart.Trim(Environment.NewLine.ToCharArray()) != PostUninstallationScriptCode)
+            if (currentScriptCodePart != "" && currentScriptCodePart.Trim(Environment.NewLine.ToCharArray()) != PostUninstallationScriptCode)
             {
                 newScriptCode = newScriptCode.Replace(currentScriptCodePart, doubleNewLineFormat + PostUninstallationScriptCode.Trim(Environment.NewLine.ToCharArray()) + doubleNewLineFormat);
             }

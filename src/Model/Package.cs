@@ -32,8 +32,8 @@ namespace PSADTPackageWizard.Model
         #region WPF mutable
 
         /// <summary>
-        /// Reads Name plus NameSuffix but writes only Name, so setting this to its own value after
-        /// a suffix was set appends the suffix a second time.
+        /// Reads Name plus NameSuffix and writes Name; a value written back with the suffix keeps
+        /// Name without it.
         /// </summary>
         public string PackageName
         {
@@ -43,7 +43,7 @@ namespace PSADTPackageWizard.Model
             }
             set
             {
-                Name = value;
+                Name = !string.IsNullOrEmpty(_nameSuffix) && value != null && value.EndsWith(_nameSuffix) ? value.Substring(0, value.Length - _nameSuffix.Length) : value;
                 NotifyPropertyChanged("PackageName");
             }
         }
@@ -262,7 +262,7 @@ namespace PSADTPackageWizard.Model
                 if (
                     !string.IsNullOrEmpty(PackageName)
                     && Directory != null
-                    && Directory.FullName != Path.Combine(Container.Directory.FullName, PackageName)
+                    && !string.Equals(Directory.FullName, Path.Combine(Container.Directory.FullName, PackageName), StringComparison.OrdinalIgnoreCase)
                     && System.IO.Directory.Exists(Path.Combine(Container.Directory.FullName, PackageName))
                     )
                 {
@@ -347,14 +347,13 @@ namespace PSADTPackageWizard.Model
         #region ToString
 
         /// <summary>
-        /// Adds release notes only when they contain more than whitespace; ReleaseNotes must not be
-        /// null.
+        /// Adds release notes only when they contain more than whitespace.
         /// </summary>
         public override string ToString()
         {
             string result = "Name: " + PackageName;
 
-            if (ReleaseNotes.Trim() != string.Empty)
+            if (!string.IsNullOrWhiteSpace(ReleaseNotes))
             {
                 result += "\nRelease notes:\n" + ReleaseNotes;
             }

@@ -23,11 +23,18 @@ namespace PSADTPackageWizard.Tests
                 cache.AddCacheEntryValue("History", "Copy-File", "second", true);
                 cache.AddCacheEntryValue("History", "Copy-File", "first", true);
                 cache.AddCacheEntryValue("Vendor", "appVendor", "  ");
+                cache.AddCacheEntryValue("Vendor", "appName", "Contoso");
+                cache.AddCacheEntryValue("Author", "appVendor", "Adobe");
                 cache.Save();
 
                 cache = new CacheManager(path);
                 Assert.Equal(new[] { "Contoso", "Adobe" }, cache["Vendor", "appVendor", false]);
                 Assert.Equal(new[] { "first", "second", "first" }, cache["History", "Copy-File", true]);
+                Assert.Equal(new[] { "Contoso" }, cache["Vendor", "appName", false]);
+                Assert.Equal(new[] { "Adobe" }, cache["Author", "appVendor", false]);
+
+                cache.ClearByType("Unknown");
+                cache.ClearByName("Unknown");
 
                 cache.ClearByType("History");
                 Assert.Empty(new CacheManager(path)["History", "Copy-File", true]);

@@ -68,6 +68,19 @@ namespace PSADTPackageWizard.Tests
         }
 
         [Fact]
+        public void SectionsAreWrittenWhenTheTemplateLacksOne()
+        {
+            using (var folder = new TestToolkit())
+            {
+                File.WriteAllText(folder.TemplatePath, File.ReadAllText(folder.TemplatePath).Replace("##* PRE-UNINSTALLATION", ""));
+                var script = new PSADTDeploymentScript(folder.TemplatePath);
+                script.InstallationScriptCode = "Execute-Process -Path 'setup.exe'\n\t\t";
+                script.RefreshScriptCode();
+                Assert.Contains("Execute-Process -Path 'setup.exe'", script.ScriptCode);
+            }
+        }
+
+        [Fact]
         public void TemplateMissingARequiredVariableIsRejected()
         {
             using (var folder = new TestToolkit())

@@ -37,7 +37,7 @@ namespace PSADTPackageWizard.Tests
                 Assert.Equal(packagePath, package.Toolkit.Directory.FullName);
 
                 Assert.Equal(new[] { packagePath }, await new FilesystemPackageFinder().FindAllAsync(library));
-                Assert.Contains(Path.Combine(library, "Office"), new FilesystemPackageContainerFinder().FindAll(library));
+                Assert.Equal(new[] { Path.Combine(library, "Office") }, new FilesystemPackageContainerFinder().FindAll(library));
             }
         }
 
@@ -53,6 +53,7 @@ namespace PSADTPackageWizard.Tests
                 File.WriteAllText(Path.Combine(setup.FullName, "setup.ini"), "ini");
                 var package = new Package(new PSADToolkit(folder.ToolkitPath)) { PackageName = "Notes" };
                 package.Files.Add(new FileInfo(Path.Combine(source, "old.txt")));
+                package.SupportFiles.Add(new FileInfo(Path.Combine(source, "old.txt")));
                 var writer = new FilesystemPackageWriter();
                 writer.Write(package, folder.Folder("Library"));
                 package.Identity.Path = package.Directory.FullName;
@@ -60,6 +61,9 @@ namespace PSADTPackageWizard.Tests
                 package.Files.Clear();
                 package.Files.Add(new FileInfo(Path.Combine(source, "new.txt")));
                 package.Directories.Add(setup);
+                package.SupportFiles.Clear();
+                package.SupportFiles.Add(new FileInfo(Path.Combine(folder.Folder("Other"), "old.txt")));
+                File.WriteAllText(package.SupportFiles[0].FullName, "replaced");
                 package.ReleaseNotes = "Second release";
                 package.DeploymentScript.AppName.Value = "Notes";
                 package.DeploymentScript.RefreshScriptCode();
@@ -72,7 +76,17 @@ namespace PSADTPackageWizard.Tests
                 Assert.Equal(new[] { Path.Combine(files, "new.txt") }, package.Files.Select(f => f.FullName));
                 Assert.StartsWith("Second release", File.ReadAllText(Path.Combine(package.Directory.FullName, "ReleaseNotes.txt")));
                 Assert.Contains("[string]$appName = \"Notes\"", File.ReadAllText(Path.Combine(package.Directory.FullName, "Deploy-Application.ps1")));
+                Assert.Equal("replaced", File.ReadAllText(Path.Combine(package.Directory.FullName, "SupportFiles", "old.txt")));
             }
+        }
+
+        [Fact]
+        public void PackageNameWrittenBackKeepsOneSuffix()
+        {
+            var package = new Package("Notes", "") { NameSuffix = "-x64" };
+            package.PackageName = package.PackageName;
+            Assert.Equal("Notes", package.Name);
+            Assert.Equal("Name: Notes-x64", package.ToString());
         }
 
         [Fact]
