@@ -25,10 +25,9 @@ namespace PSADTPackageWizard
             }
             else
             {
-                // A callback is added only if no listed callback has the same method signature
-                // text, so handlers from different instances that share one method count as a
-                // single entry.
-                bool sameMethodExists = _allSubscriptions[message].Any(curCallBack => curCallBack.Method.ToString() == actionCallback.Method.ToString());
+                // A callback is added only if no listed callback has the same method on the same
+                // target, so handlers of different instances that share one method are all kept.
+                bool sameMethodExists = _allSubscriptions[message].Any(curCallBack => curCallBack.Method == actionCallback.Method && curCallBack.Target == actionCallback.Target);
                 if (!sameMethodExists)
                 {
                     _allSubscriptions[message].Add(actionCallback);

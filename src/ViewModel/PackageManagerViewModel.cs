@@ -541,8 +541,9 @@ namespace PSADTPackageWizard.ViewModel
                 // new one is created for the new path.
                 await Task.Factory.StartNew(() => this.LoadPackageLibrary(_packageLibraryPath), System.Threading.CancellationToken.None, TaskCreationOptions.None, _uiScheduler);
                 // The old watcher is disposed before the new one is created, so events from the
-                // previous library stop queuing reloads.
-                if (_fileSystemWatcher != null) _fileSystemWatcher.Dispose();
+                // previous library stop queuing reloads. A missing folder keeps the old library
+                // loaded, and its watcher with it.
+                if (_fileSystemWatcher != null && Directory.Exists(_packageLibraryPath)) _fileSystemWatcher.Dispose();
                 this.InitFileSystemWatcher(_packageLibraryPath);
             });
 
@@ -615,11 +616,18 @@ namespace PSADTPackageWizard.ViewModel
             // and 2000 ms finish waiting at 5000 (two left), 6000 (one left) and 7000 ms (none
             // left), so the library reloads once at 7000 ms.
             await Task.Delay(timeoutInMilliseconds);
-            Action firstAction = _filesystemChangeTaskActions.First();
-            _filesystemChangeTaskActions.Remove(firstAction);
+            // The events arrive on thread-pool threads, so the list is only touched under its lock.
+            Action firstAction;
+            bool isLastAction;
+            lock (_filesystemChangeTaskActions)
+            {
+                firstAction = _filesystemChangeTaskActions.First();
+                _filesystemChangeTaskActions.Remove(firstAction);
+                isLastAction = _filesystemChangeTaskActions.Count == 0;
+            }
 
             // Only do the reload at the last time a filesystem event change was fired
-            if (_filesystemChangeTaskActions.Count == 0)
+            if (isLastAction)
             {
                 // FileSystemWatcher raises its events off the UI thread, so the reload is posted
                 // to the UI scheduler. The collections it replaces are bound to the tree view.
@@ -634,7 +642,7 @@ namespace PSADTPackageWizard.ViewModel
         {
             // The queued action reads _packageLibraryPath when it runs, not when it is queued, so
             // a path change during the wait reloads the new path.
-            _filesystemChangeTaskActions.Add(() => LoadPackageLibrary(_packageLibraryPath));
+            lock (_filesystemChangeTaskActions) _filesystemChangeTaskActions.Add(() => LoadPackageLibrary(_packageLibraryPath));
             // Only re-load package library after X seconds, otherwise there is a very high lag
             await ReloadPackageLibraryAfterFilesystemChange(PACKAGELIBRARY_FILESYSTEM_CHANGE_RELOAD_TIMEOUT_MS);
         }
@@ -644,7 +652,7 @@ namespace PSADTPackageWizard.ViewModel
         /// </summary>
         private async void PackageLibraryFileSystemWatcher_Renamed(object sender, RenamedEventArgs e)
         {
-            _filesystemChangeTaskActions.Add(() => LoadPackageLibrary(_packageLibraryPath));
+            lock (_filesystemChangeTaskActions) _filesystemChangeTaskActions.Add(() => LoadPackageLibrary(_packageLibraryPath));
             // Only re-load package library after X seconds, otherwise there is a very high lag
             await ReloadPackageLibraryAfterFilesystemChange(PACKAGELIBRARY_FILESYSTEM_CHANGE_RELOAD_TIMEOUT_MS);
         }
@@ -654,7 +662,7 @@ namespace PSADTPackageWizard.ViewModel
         /// </summary>
         private async void PackageLibraryFileSystemWatcher_Deleted(object sender, FileSystemEventArgs e)
         {
-            _filesystemChangeTaskActions.Add(() => LoadPackageLibrary(_packageLibraryPath));
+            lock (_filesystemChangeTaskActions) _filesystemChangeTaskActions.Add(() => LoadPackageLibrary(_packageLibraryPath));
             // Only re-load package library after X seconds, otherwise there is a very high lag
             await ReloadPackageLibraryAfterFilesystemChange(PACKAGELIBRARY_FILESYSTEM_CHANGE_RELOAD_TIMEOUT_MS);
         }
@@ -946,13 +954,13 @@ namespace PSADTPackageWizard.ViewModel
             }
             catch (IOException e)
             {
-                // Only IOExceptions whose message contains both "access" and "denied" produce a
-                // message box. Other IOExceptions end the move without any message, and the
-                // watcher still restarts.
+                // IOExceptions whose message contains both "access" and "denied" add a hint to the
+                // message box. The watcher still restarts.
                 if (e.Message.ToLower().Contains("access") && e.Message.ToLower().Contains("denied"))
                 {
                     MessageBox.Show("The move process was not successfully executed.\n\nError: " + e.Message + ". \n\nPerhaps you have the object which gets moved open in the windows explorer.");
                 }
+                else MessageBox.Show("The move process was not successfully executed.\n\nError: " + e.Message);
             }
             this.StartWatchingFilesystem();
         }

@@ -672,9 +672,9 @@ namespace PSADTPackageWizard.ViewModel
                             await DialogManager.ShowMessageAsync(Application.Current.MainWindow as MahApps.Metro.Controls.MetroWindow, "", "The current Package is not valid ! It can't be saved until it is valid.");
                             return;
                         }
-                        // The success value is not checked here, so the old package is released
-                        // even when saving failed.
+                        // A failed save keeps the user on the current package.
                         var success = await SavePackage();
+                        if (!success) return;
                         CurrentPackage = null;
                     }
                     else
@@ -706,6 +706,7 @@ namespace PSADTPackageWizard.ViewModel
                             return;
                         }
                         var success = await SavePackage();
+                        if (!success) return;
                         CurrentPackage = null;
                     }
                     else
@@ -959,9 +960,9 @@ namespace PSADTPackageWizard.ViewModel
                 await DialogManager.ShowMessageAsync(Application.Current.MainWindow as MahApps.Metro.Controls.MetroWindow, "Error", $"The Package {CurrentPackage.PackageName} hasn't been successfully saved!" + System.Environment.NewLine + "Error message: " + error.Message);
                 // After a failed save, the partly written package folder is deleted so a broken
                 // package is not left in the library. This uses the name that was being saved,
-                // including any suffix.
+                // including any suffix; the package's own existing folder is kept.
                 var packagePath = Path.Combine(CurrentPackage.Container.Directory.FullName, CurrentPackage.PackageName);
-                if (System.IO.Directory.Exists(packagePath))
+                if (System.IO.Directory.Exists(packagePath) && !string.Equals(packagePath, CurrentPackage.Identity.Path, StringComparison.OrdinalIgnoreCase))
                 {
                     System.IO.Directory.Delete(packagePath, true);
                 }
@@ -1211,13 +1212,12 @@ namespace PSADTPackageWizard.ViewModel
             if (IsSaving) return;
             if (!Validate()) return;
             // On a name collision a timestamp suffix is set before asking, so the dialog shows the
-            // final name. The "hh" format is a 12-hour clock, so times twelve hours apart give the
-            // same suffix.
+            // final name.
             if (!CheckUniquenessOfPackageName())
             {
                 var normalPackageName = CurrentPackage.PackageName;
                 var curTime = DateTime.Now;
-                CurrentPackage.NameSuffix = "-" + DateTime.Now.ToString("yyyyMMddhhmmss");
+                CurrentPackage.NameSuffix = "-" + DateTime.Now.ToString("yyyyMMddHHmmss");
 
                 var result = await DialogManager.ShowMessageAsync(Application.Current.MainWindow as MahApps.Metro.Controls.MetroWindow, "", $"A package with the generated Name {normalPackageName} already exists in the package folder. \n\nDo you want to save this package with the following name?\n\n" + CurrentPackage.PackageName, MessageDialogStyle.AffirmativeAndNegative, new MetroDialogSettings() { AffirmativeButtonText = "Save", NegativeButtonText = "Cancel" });
                 if (result == MessageDialogResult.Negative)

@@ -232,7 +232,9 @@ namespace PSADTPackageWizard.ViewModel
             this.ShowRunbookExecutionCommand = new DelegateCommand(param => this.OnShowRunbookExecutionCommand(param),
                                                                 param => this.OnCanShowRunbookExecution());
 
-            this.RemoveCommand = new DelegateCommand(param => this.OnRemoveCommand());
+            // The root container has no parent to be removed from.
+            this.RemoveCommand = new DelegateCommand(param => this.OnRemoveCommand(),
+                                                        param => this.SelectedRunbook != null || (this.SelectedRunbookContainer != null && this.SelectedRunbookContainer.ParentContainer != null));
 
             this.RemoveRunbookCommand = new DelegateCommand(param => this.OnRemoveRunbookCommand());
 

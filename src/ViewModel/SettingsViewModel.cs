@@ -174,7 +174,7 @@ namespace PSADTPackageWizard.ViewModel
             set
             {
                 _sccmAccountUserNameSetting = value;
-                _sccmAccountUserNameSettingXmlElement.SetAttribute("Value", SccmAccountDomainSetting+"\\" + value);
+                _sccmAccountUserNameSettingXmlElement.SetAttribute("Value", string.IsNullOrEmpty(SccmAccountDomainSetting) ? value : SccmAccountDomainSetting + "\\" + value);
                 NotifyPropertyChanged("SccmAccountUserNameSetting");
             }
         }
@@ -682,10 +682,9 @@ namespace PSADTPackageWizard.ViewModel
             }
             else
             {
-                // Write access is proven by creating "#test\test.dat" and then removing both in
-                // the finally block. A folder named "#test" that already existed is deleted as
-                // well.
-                String directoryPathOfTestDirectory = Path.Combine(packageLibraryPathToCheck, "#test");
+                // Write access is proven by creating "#test<guid>\test.dat" and then removing both
+                // in the finally block. The unique name keeps any existing folder out of it.
+                String directoryPathOfTestDirectory = Path.Combine(packageLibraryPathToCheck, "#test" + Guid.NewGuid().ToString("N"));
                 String filePath = "";
                 FileStream fileStream = null;
                 //try to make an directory an write in it - It should be not very slowly
@@ -728,7 +727,7 @@ namespace PSADTPackageWizard.ViewModel
                 {
                     pathIsValid = true;
                 }
-                else if (packageLibraryDirInfo.Exists && packageLibraryDirInfo.GetDirectories().Length == 0 && packageLibraryDirInfo.GetFiles().Length != 0)
+                else if (packageLibraryDirInfo.Exists && packageLibraryDirInfo.GetFiles().Length != 0)
                 {
                     pathIsValid = false;
                     DialogManager.ShowMessageAsync(Application.Current.MainWindow as MetroWindow,

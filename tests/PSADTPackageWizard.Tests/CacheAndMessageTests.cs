@@ -61,6 +61,12 @@ namespace PSADTPackageWizard.Tests
             var afterNull = new List<object>();
             Communicator.Register(message, data => afterNull.Add(data));
             Assert.Empty(afterNull);
+
+            var other = new List<object>();
+            Communicator.Register(message, other.Add);
+            Communicator.NotifyRegistered(message, "third");
+            Assert.Equal(new object[] { "first", "second", null, "third" }, early);
+            Assert.Equal(new object[] { "third" }, other);
         }
     }
 }
