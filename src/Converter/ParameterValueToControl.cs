@@ -49,7 +49,9 @@ namespace PSADTPackageWizard.Converter
                     TextBox textBox = new TextBox();
                     Binding binding = new Binding("Value");
                     binding.Mode = BindingMode.TwoWay;
-                    binding.UpdateSourceTrigger = UpdateSourceTrigger.LostFocus;
+                    // This writes back on every keystroke, so the parent's listeners see the new
+                    // value.
+                    binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
                     textBox.SetBinding(TextBox.TextProperty, binding);
                     TextBoxHelper.SetWatermark(textBox, variable.Description);
                     TextBoxHelper.SetClearTextButton(textBox,true);
@@ -72,9 +74,15 @@ namespace PSADTPackageWizard.Converter
 
                     CheckBox.SetBinding(CheckBox.IsCheckedProperty, binding);
 
-                    // Fire lostfocus when checked
+                    // Fire lostfocus when checked or unchecked
 
                     CheckBox.Checked += new RoutedEventHandler((sender, e) =>
+                    {
+                        UIElement parent = (sender as CheckBox).Parent as UIElement;
+                        if (parent != null)
+                            parent.RaiseEvent(new RoutedEventArgs(UIElement.LostFocusEvent));
+                    });
+                    CheckBox.Unchecked += new RoutedEventHandler((sender, e) =>
                     {
                         UIElement parent = (sender as CheckBox).Parent as UIElement;
                         if (parent != null)
@@ -89,7 +97,9 @@ namespace PSADTPackageWizard.Converter
                     TextBox textBox = new TextBox();
                     Binding binding = new Binding("Value");
                     binding.Mode = BindingMode.TwoWay;
-                    binding.UpdateSourceTrigger = UpdateSourceTrigger.LostFocus;
+                    // This writes back on every keystroke, so the parent's listeners see the new
+                    // value.
+                    binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
                     textBox.SetBinding(TextBox.TextProperty, binding);
                     TextBoxHelper.SetWatermark(textBox, variable.Description);
                     TextBoxHelper.SetClearTextButton(textBox, true);

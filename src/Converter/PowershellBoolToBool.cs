@@ -4,8 +4,8 @@ using System.Windows.Data;
 namespace PSADTPackageWizard.Converter
 {
     /// <summary>
-    /// Maps PowerShell literals such as "$True" to the strings "true"/"false" for IsChecked, and
-    /// maps back to "$true"/"$false".
+    /// Maps PowerShell literals such as "$True" to true/false for IsChecked, and maps back to
+    /// "$true"/"$false".
     /// </summary>
     public class PowershellBoolToBool : IValueConverter
     {
@@ -16,7 +16,7 @@ namespace PSADTPackageWizard.Converter
             if (val == null) return Binding.DoNothing;
             
             if(val.StartsWith("$"))
-                ret = val.TrimStart("$".ToCharArray()).ToLower();
+                ret = val.TrimStart("$".ToCharArray()).ToLower() == "true";
             
             return ret;
         }

@@ -117,6 +117,8 @@ namespace PSADTPackageWizard.View.UserControls
             // A press during a running drag must not overwrite the source fields.
             if (_isDragging)
                 return;
+            // A press that is not on a package arms no drag.
+            this.sourceObject = null;
 
             // Find the source TreeViewItem
             // Perform a hit test, detecting for ScrollBarThumb which will hijack drag operations
@@ -250,6 +252,7 @@ namespace PSADTPackageWizard.View.UserControls
         {
             if (_isDragging)
                 return;
+            this.sourceObject = null;
 
             // Find the source ListViewItem
             // Perform a hit test, detecting for ScrollBarThumb which will hijack drag operations
@@ -303,9 +306,11 @@ namespace PSADTPackageWizard.View.UserControls
                     // properly.
                     RunbookEditorViewModel viewModel = this.DataContext as RunbookEditorViewModel;
                     // The package leaves the runbook before the drag starts, so the list does not
-                    // hold it while the drop position is worked out. From here on it returns to
-                    // the runbook only through ListBox_Drop.
-                    viewModel.Runbook.Packages.Remove(this.sourceObject as Model.Package);
+                    // hold it while the drop position is worked out. ListBox_Drop puts it back at
+                    // the drop position, and a drag that ends elsewhere at its old one.
+                    Model.Package draggedPackage = this.sourceObject as Model.Package;
+                    int draggedPackageIndex = viewModel.Runbook.Packages.IndexOf(draggedPackage);
+                    viewModel.Runbook.Packages.Remove(draggedPackage);
 
                     UserControl parentGrid = FindParent<UserControl>(this.sourceUIElement);
                     parentGrid.AllowDrop = true;
@@ -319,6 +324,8 @@ namespace PSADTPackageWizard.View.UserControls
                     // Trigger the drag from the sourceUIElement
                     // Here we're using 'Move' but you could substitute 'Copy'
                     DragDrop.DoDragDrop(this.sourceUIElement, this.sourceObject, DragDropEffects.Move);
+                    if (!viewModel.Runbook.Packages.Contains(draggedPackage))
+                        viewModel.Runbook.Packages.Insert(draggedPackageIndex, draggedPackage);
 
                     dragPopup.IsOpen = false;
                     dragPopup = null;
