@@ -74,6 +74,7 @@ namespace PSADTPackageWizard.Model
                 CreatePackageExecutionResult();
 
                 GetLogfileContent();
+                RunProcess.Dispose();
             }
             catch (Exception e)
             {
@@ -112,6 +113,7 @@ namespace PSADTPackageWizard.Model
             }
             catch (Exception e)
             {
+                Result.IsExecuting = false;
                 Result.Completed = true;
                 Result.Success = false;
                 Result.Error = e;
@@ -164,12 +166,13 @@ namespace PSADTPackageWizard.Model
         }
 
         /// <summary>
-        /// Success depends only on exit code 0 and overwrites the Success value set during the run.
+        /// Success needs a run without error and exit code 0, and overwrites the Success value set
+        /// during the run. A process that failed to start has no exit code to read.
         /// </summary>
         private void CreatePackageExecutionResult()
         {
-            Result.Success = RunProcess.ExitCode == 0;
-            Result.ExitCode = RunProcess.ExitCode;
+            if (Result.Error == null) Result.ExitCode = RunProcess.ExitCode;
+            Result.Success = Result.Error == null && Result.ExitCode == 0;
             if (Result.Success)
             {
                 // The result message is built by appending "ation" to the deployment type, for
@@ -178,7 +181,7 @@ namespace PSADTPackageWizard.Model
             }
             else
             {
-                Result.ResultMessage = DeploymentType + "ation was not successfully executed (Exitcode: " + RunProcess.ExitCode;
+                Result.ResultMessage = DeploymentType + "ation was not successfully executed (Exitcode: " + Result.ExitCode;
                 if (Result.Error != null)
                 {
                     Result.ResultMessage += ", " + Result.Error.GetType().Name + ": " + Result.Error.Message;
@@ -250,7 +253,8 @@ namespace PSADTPackageWizard.Model
 
             // Third attempt: two underscores after the vendor. If none of the names exists, this
             // last candidate is still returned, and the caller checks whether the file exists.
-            logfilePath = logfilePath.Replace(package.DeploymentScript.AppVendor.Value, package.DeploymentScript.AppVendor.Value + "__");
+            string vendor = package.DeploymentScript.AppVendor.Value.Replace(" ", "");
+            logfilePath = Path.Combine(Path.GetDirectoryName(logfilePath), Path.GetFileName(logfilePath).Replace(vendor, vendor + "__"));
             if (File.Exists(logfilePath))
             {
                 return logfilePath;

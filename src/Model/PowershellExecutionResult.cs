@@ -40,9 +40,7 @@ namespace PSADTPackageWizard.Model
             string result = "";
             result += "Output:\n";
             result += string.Join("\n", OutputLines.ToArray());
-            // No newline follows "Errors", so the first error line is joined directly onto that
-            // label.
-            result += "\nErrors";
+            result += "\nErrors:\n";
             result += string.Join("\n", ErrorLines.ToArray());
             result += "\nIsCompleted: " + IsCompleted.ToString();
             result += "\nIsErrorOccurred: " + IsErrorOccurred.ToString();

@@ -139,9 +139,8 @@ namespace PSADTPackageWizard.Model
             if (this.XmlElement.ParentNode == null && this.Container != null)
             {
                 this.Container.XmlElement.SelectSingleNode("Runbooks").AppendChild(this.XmlElement);
-                // AddRunbook adds the runbook to both lists again; if it is already in them, it
-                // appears twice.
-                this.Container.AddRunbook(this);
+                // A runbook that AddRunbook already listed is not added a second time.
+                if (!this.Container.Runbooks.Contains(this)) this.Container.AddRunbook(this);
             }
         }
 

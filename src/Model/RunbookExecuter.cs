@@ -167,6 +167,7 @@ namespace PSADTPackageWizard.Model
             _packageExecuter.UseDeployApplicationExe = this.UseDeployApplicationExe;
 
             Result.StartDate = DateTime.Now;
+            Result.Duration = TimeSpan.Zero;
             bool complete = true;
             bool success = true;
 
@@ -185,7 +186,15 @@ namespace PSADTPackageWizard.Model
 
                 // This call blocks until the package finishes. An exception from it stops the
                 // loop, and PackageExecuted and RunbookExecuted are then never raised.
-                _packageExecuter.Execute();
+                try
+                {
+                    _packageExecuter.Execute();
+                }
+                catch
+                {
+                    this.IsExecuting = false;
+                    throw;
+                }
                 result = _packageExecuter.Result;
 
                 if (complete && !result.Completed)

@@ -46,7 +46,7 @@ namespace PSADTPackageWizard.Model
                 EscapeArgument(importData.IsDeviceCollection ? importData.DeviceCollection : importData.UserCollection),
                 importData.IsDeviceCollection ? "Device" : "User",
                 EscapeArgument(importData.DistributionPointGroup),
-                importData.DetectionCode.Replace("'", "\""),
+                EscapeArgument(importData.DetectionCode),
                 EscapeArgument(deploymentMethod),
                 importData.AvailableAt.ToString(),
                 importData.AvailableEndsAt.ToString(),

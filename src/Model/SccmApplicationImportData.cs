@@ -214,10 +214,11 @@ namespace PSADTPackageWizard.Model
             set
             {
                 _availableAtHour = value;
-                // This reassigns AvailableAt, whose setter rebuilds the time from the hour and
-                // minute fields. The field is already updated at that point, so the result is the
-                // same. An hour outside 0 to 23 throws an ArgumentOutOfRangeException.
-                AvailableAt = new DateTime(AvailableAt.Year, AvailableAt.Month, AvailableAt.Day, _availableAtHour, AvailableAt.Minute, 0,0);
+                // Once a date is picked, this reassigns AvailableAt, whose setter rebuilds the time
+                // from the hour and minute fields. The field is already updated at that point, so
+                // the result is the same. An hour outside 0 to 23 then throws an
+                // ArgumentOutOfRangeException. Until a date is picked, AvailableAt stays unset.
+                if (AvailableAt != DateTime.MinValue) AvailableAt = new DateTime(AvailableAt.Year, AvailableAt.Month, AvailableAt.Day, _availableAtHour, AvailableAt.Minute, 0,0);
                 NotifyPropertyChanged("AvailableAtHour");
             }
         }
@@ -231,9 +232,9 @@ namespace PSADTPackageWizard.Model
             set
             {
                 _availableAtMinute = value;
-                // A minute outside 0 to 59 throws an ArgumentOutOfRangeException after the field
-                // has already been stored.
-                AvailableAt = new DateTime(AvailableAt.Year, AvailableAt.Month, AvailableAt.Day, AvailableAt.Hour, _availableAtMinute, 0,0);
+                // Once a date is picked, a minute outside 0 to 59 throws an
+                // ArgumentOutOfRangeException after the field has already been stored.
+                if (AvailableAt != DateTime.MinValue) AvailableAt = new DateTime(AvailableAt.Year, AvailableAt.Month, AvailableAt.Day, AvailableAt.Hour, _availableAtMinute, 0,0);
                 NotifyPropertyChanged("AvailableAtMinute");
             }
         }

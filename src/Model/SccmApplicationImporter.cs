@@ -30,7 +30,7 @@ namespace PSADTPackageWizard.Model
                 string.Format(@"{0} -PackagePath '{1}' -DetectionCode '{2}' -Account '{3}' -Password '{4}' -SccmServer '{5}' -SiteCode '{6}' -SccmContentPath '{7}'",
                 ".\\" + _powershellImportScriptFile.Name,
                             EscapeArgument(importData.PackagePath),
-                            importData.DetectionCode.Replace("'","\""),
+                            EscapeArgument(importData.DetectionCode),
                             EscapeArgument(accountName),
                             EscapeArgument(accountPassword),
                             EscapeArgument(importData.Server),

@@ -119,7 +119,7 @@ namespace PSADTPackageWizard.Model
             PSADToolkit toolkitBackup = Package.Toolkit;
             // The name gets a timestamp suffix, and the log file name is built from it later, so
             // it must stay changed until GetLogfileContent has run.
-            Package.DeploymentScript.AppName.Value += string.Format("-Test{0}", DateTime.Now.ToString("yyyyMMddhhmmss"));
+            Package.DeploymentScript.AppName.Value += string.Format("-Test{0}", DateTime.Now.ToString("yyyyMMddHHmmss"));
             try
             {
                 
@@ -131,10 +131,11 @@ namespace PSADTPackageWizard.Model
                     runProcess = CreateRunProcessWithPowershellExe();
 
                 RunProcess = runProcess;
-                // ExecuteRunProcess shows a message box if starting fails, so CreateTestResult
-                // then reads ExitCode from a process that never started, and that throws.
+                // ExecuteRunProcess shows a message box if starting fails and clears RunProcess,
+                // so CreateTestResult reads no exit code from a process that never started.
                 ExecuteRunProcess();
                 CreateTestResult();
+                if (RunProcess != null) RunProcess.Dispose();
                 // The temp folder is deleted before the log is read, since the log lives in the
                 // toolkit's log directory, not in the copy.
                 DeleteTempDirectory();
@@ -184,9 +185,7 @@ namespace PSADTPackageWizard.Model
         private void SavePackageInTempDirectory()
         {
             Package.DeploymentScript.RefreshScriptCode();
-            // The "hh" format is a 12-hour clock, so runs at the same time in the morning and
-            // afternoon give the same folder name.
-            _tempDirectoryPath = Path.Combine(Path.GetTempPath(), "PackageWizard", "Tests", string.Format("{0}-{1}", Package.PackageName, DateTime.Now.ToString("yyyyMMddhhmmss")));
+            _tempDirectoryPath = Path.Combine(Path.GetTempPath(), "PackageWizard", "Tests", string.Format("{0}-{1}", Package.PackageName, DateTime.Now.ToString("yyyyMMddHHmmss")));
             string packageInTempDirectoryPath = Path.Combine(_tempDirectoryPath, Package.PackageName);
             // A package with no own directory is copied from the toolkit directory instead.
             string sourcepath = Package.Directory == null ? Package.Toolkit.Directory.FullName : Package.Directory.FullName;
@@ -248,6 +247,7 @@ namespace PSADTPackageWizard.Model
             catch (Exception exc)
             {
                 MessageBox.Show("Exception:" + exc.Message);
+                RunProcess = null;
             }
         }
 
@@ -295,7 +295,7 @@ namespace PSADTPackageWizard.Model
         private void CreateTestResult()
         {
             Completed = true;
-            Success = RunProcess.ExitCode == 0;
+            Success = RunProcess != null && RunProcess.ExitCode == 0;
             if (Success)
             {
                 // The message is built as DeploymentType plus "ation", for example "Install" gives
@@ -304,17 +304,18 @@ namespace PSADTPackageWizard.Model
             }
             else
             {
-                ResultMessage =
+                ResultMessage = RunProcess == null ? $"{DeploymentType}ation could not be started." :
                 $"{DeploymentType}ation was not successfully executed (Exitcode: {RunProcess.ExitCode}).";
             }
         }
 
         /// <summary>
         /// Retries every 500 ms until the folder is gone, because files may stay locked for a
-        /// moment after the script exits. If a file stays locked forever, this never returns.
+        /// moment after the script exits. After 20 tries the folder is left in the temp folder.
         /// </summary>
         private void DeleteTempDirectory()
         {
+            int tries = 0;
             do
             {
                 try
@@ -326,7 +327,7 @@ namespace PSADTPackageWizard.Model
                 }
                 
             }
-            while (Directory.Exists(_tempDirectoryPath));
+            while (Directory.Exists(_tempDirectoryPath) && ++tries < 20);
         }
 
         private void GetLogfileContent()
@@ -392,7 +393,8 @@ namespace PSADTPackageWizard.Model
                 {
                     // The last fallback puts a double underscore after the vendor. The path is
                     // returned whether or not that file exists, and the caller checks it.
-                    expectedPath = expectedPath.Replace(package.DeploymentScript.AppVendor.Value, package.DeploymentScript.AppVendor.Value + "__");
+                    string vendor = package.DeploymentScript.AppVendor.Value.Replace(" ", "");
+                    expectedPath = Path.Combine(Path.GetDirectoryName(expectedPath), Path.GetFileName(expectedPath).Replace(vendor, vendor + "__"));
                     if (File.Exists(expectedPath))
                         return expectedPath;
                     else

@@ -146,5 +146,31 @@ namespace PSADTPackageWizard.Tests
                 Assert.Empty(broken.Packages);
             }
         }
+
+        [Fact]
+        public void RunbookRecordsAPackageWhoseProcessCannotStart()
+        {
+            using (var folder = new TestToolkit())
+            {
+                var runbook = new Runbook(new XmlDocument().CreateElement("Runbook"));
+                runbook.AddPackage(new Package(folder.ToolkitPath));
+                runbook.Packages[0].DeploymentScript.AppVendor.Value = "Contoso";
+                File.Delete(Path.Combine(folder.ToolkitPath, "Deploy-Application.exe"));
+                // The toolkit's log folder is "$envWinDir\Logs\Software".
+                Environment.SetEnvironmentVariable("windir", folder.Root);
+                Directory.CreateDirectory(folder.Root + "\\Logs\\Software");
+                var executer = new RunbookExecuter { UseDeployApplicationExe = true };
+                executer.SetRunbook(runbook);
+
+                executer.Execute();
+
+                var result = executer.Result.PackageExecutionResults.Single();
+                Assert.NotNull(result.Error);
+                Assert.False(result.Success);
+                Assert.False(result.IsExecuting);
+                Assert.False(executer.Result.Success);
+                Assert.False(executer.IsExecuting);
+            }
+        }
     }
 }
