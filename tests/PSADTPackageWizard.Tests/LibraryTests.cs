@@ -8,6 +8,8 @@ using Xunit;
 
 namespace PSADTPackageWizard.Tests
 {
+    // Tests that set the process-wide windir variable share one collection, so they never run at once.
+    [Collection("windir")]
     public class LibraryTests
     {
         [Fact]

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace PSADTPackageWizard.Tests
 {
+    [Collection("windir")]
     public class ToolkitTests
     {
         [Fact]
