@@ -50,13 +50,13 @@ namespace PSADTPackageWizard.Model
         /// </summary>
         private IEnumerable<PackageContainer> ReadAllFromFilesystem()
         {
-            var dircs = _packageContainerFinder.FindAll(Location);
+            var containerDirectories = _packageContainerFinder.FindAll(Location);
             var container = new PackageContainer(Location);
             _allContainer.Add(container.Identity.ID, container.Identity.Path, container);
 
-            foreach (var dirc in dircs)
+            foreach (var containerDirectory in containerDirectories)
             {
-                var packageContainer = new PackageContainer(dirc);
+                var packageContainer = new PackageContainer(containerDirectory);
                 _allContainer.Add(packageContainer.Identity.ID, packageContainer.Identity.Path, packageContainer);
             }
 
@@ -65,14 +65,14 @@ namespace PSADTPackageWizard.Model
 
         public PackageContainer GetById(FilesystemEntityID fsID)
         {
-            PackageContainer finded;
+            PackageContainer found;
 
             // Looks up by GUID first and then by path, so an identity from an earlier load can
             // still be resolved by its folder.
-            if (!_allContainer.TryGetValue(fsID.ID, out finded) && !_allContainer.TryGetValue(fsID.Path, out finded))
+            if (!_allContainer.TryGetValue(fsID.ID, out found) && !_allContainer.TryGetValue(fsID.Path, out found))
                 throw new Exception("No package container found with the specified id!");
 
-            return finded;
+            return found;
         }
 
         /// <summary>

@@ -17,10 +17,9 @@ namespace PSADTPackageWizard.Model
             DirectoryInfo packagesLibrary = new DirectoryInfo(location);
             if (!packagesLibrary.Exists) throw new DirectoryNotFoundException("The location doesn't exists ! Location:" + location);
 
-            IEnumerable<string> packageDirectories = new List<string>();
             // The search goes through all subfolders, so nested packages are found too.
             FileInfo[] allAppDeployScripts = packagesLibrary.GetFiles(PSADT_DEPLOY_APPLICATION_PS1, SearchOption.AllDirectories);
-            packageDirectories = allAppDeployScripts.Select(daf => daf.Directory.FullName).ToList();
+            IEnumerable<string> packageDirectories = allAppDeployScripts.Select(script => script.Directory.FullName).ToList();
             return packageDirectories;
         }
 

@@ -160,7 +160,6 @@ namespace PSADTPackageWizard.Model
             // Throws if called on the root container, since it has no parent.
             deletingPackageContainer.ParentContainer.PackageContainers.Remove(deletingPackageContainer);
             deletingPackageContainer.ParentContainer = null;
-            deletingPackageContainer = null;
         }
 
         public void Delete(Package package)
@@ -168,7 +167,6 @@ namespace PSADTPackageWizard.Model
             _packageRepository.Delete(package);
             package.Container.Packages.Remove(package);
             package.Container = null;
-            package = null;
         }
 
         public void Reload()

@@ -92,8 +92,8 @@ namespace PSADTPackageWizard.Model
             // Only the top-level subfolders of Files are listed; their contents are not walked.
             if (filesDir.Exists)
             {
-                var myDirs = filesDir.GetDirectories("*", SearchOption.TopDirectoryOnly);
-                foreach (var dir in myDirs)
+                var directories = filesDir.GetDirectories("*", SearchOption.TopDirectoryOnly);
+                foreach (var dir in directories)
                 {
                     readPackage.Directories.Add(dir);
                 }

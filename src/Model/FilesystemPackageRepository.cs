@@ -59,12 +59,12 @@ namespace PSADTPackageWizard.Model
         private IEnumerable<Package> ReadAllFromFilesystem()
         {
             _allPackages.Clear();
-            var dircs = _packageFinder.FindAll(Location);
+            var packageDirectories = _packageFinder.FindAll(Location);
 
-            foreach (var dirc in dircs)
+            foreach (var packageDirectory in packageDirectories)
             {
-                var finded = _packageReader.Read(dirc);
-                _allPackages.Add(finded.Identity.ID, finded.Identity.Path, finded);
+                var package = _packageReader.Read(packageDirectory);
+                _allPackages.Add(package.Identity.ID, package.Identity.Path, package);
             }
 
             return _allPackages.Values;
@@ -72,12 +72,12 @@ namespace PSADTPackageWizard.Model
 
         public Package GetById(FilesystemEntityID fsID)
         {
-            Package finded;
+            Package found;
 
-            if (!_allPackages.TryGetValue(fsID.ID, out finded) && !_allPackages.TryGetValue(fsID.Path, out finded))
+            if (!_allPackages.TryGetValue(fsID.ID, out found) && !_allPackages.TryGetValue(fsID.Path, out found))
                 throw new Exception("No package found with the specified id!");
 
-            return finded;
+            return found;
         }
 
         /// <summary>
@@ -162,11 +162,9 @@ namespace PSADTPackageWizard.Model
         /// </summary>
         public void Reload(Package package)
         {
-            Package finded;
-
             try
             {
-                finded = GetById(package.Identity);
+                GetById(package.Identity);
             }
             catch (Exception)
             {

@@ -144,7 +144,7 @@ namespace PSADTPackageWizard.Model
             // when needed.
             if (package.Files.Count > 0 && !Directory.Exists(filesLocation)) Directory.CreateDirectory(filesLocation);
 
-            var filesToCopy = new List<FileInfo>();
+            var copiedFiles = new List<FileInfo>();
             foreach (FileInfo file in package.Files)
             {
                 filePath = Path.Combine(filesLocation, file.Name);
@@ -154,11 +154,11 @@ namespace PSADTPackageWizard.Model
                 if (!File.Exists(filePath))
                 {
                     file.CopyTo(filePath, overwriteFiles);
-                    filesToCopy.Add(new FileInfo(filePath));
+                    copiedFiles.Add(new FileInfo(filePath));
                 }
             }
 
-            package.Files = new ObservableCollection<FileInfo>(filesToCopy);
+            package.Files = new ObservableCollection<FileInfo>(copiedFiles);
         }
 
         // support files are only copied if the toolkit provides a support files directory
@@ -172,7 +172,7 @@ namespace PSADTPackageWizard.Model
             // its original paths.
             if (package.SupportFiles.Count > 0 && package.Toolkit.HasSupportFilesDirectory)
             {
-                var filesToCopy = new List<FileInfo>();
+                var copiedFiles = new List<FileInfo>();
                 foreach (FileInfo supportFile in package.SupportFiles)
                 {
                     filePath = Path.Combine(supportFilesLocation, supportFile.Name);
@@ -180,11 +180,11 @@ namespace PSADTPackageWizard.Model
                     if (!File.Exists(filePath))
                     {
                         supportFile.CopyTo(filePath, overwriteFiles);
-                        filesToCopy.Add(new FileInfo(filePath));
+                        copiedFiles.Add(new FileInfo(filePath));
                     }
                 }
 
-                package.SupportFiles = new ObservableCollection<FileInfo>(filesToCopy);
+                package.SupportFiles = new ObservableCollection<FileInfo>(copiedFiles);
             }
         }
 
@@ -278,7 +278,7 @@ namespace PSADTPackageWizard.Model
             }
 
             // The files that are kept already point inside Files and need no copy.
-            var filesToCopy = package.Files.Where(file => !newFiles.Contains(file)).ToList();
+            var updatedFiles = package.Files.Where(file => !newFiles.Contains(file)).ToList();
             // Deletions run before copies. CopyTo without overwrite throws if the target name
             // still exists, so a new file can reuse the name of a removed one, but not the name of
             // a kept one.
@@ -292,11 +292,11 @@ namespace PSADTPackageWizard.Model
             {
                 string path = Path.Combine(filesLocation.FullName, file.Name);
                 file.CopyTo(path);
-                filesToCopy.Add(new FileInfo(path));
+                updatedFiles.Add(new FileInfo(path));
             }
 
             // Update the package model with new internal package file locations
-            package.Files = new ObservableCollection<FileInfo>(filesToCopy);
+            package.Files = new ObservableCollection<FileInfo>(updatedFiles);
         }
 
         private void UpdateSupportFiles(Package package)
@@ -352,7 +352,7 @@ namespace PSADTPackageWizard.Model
                 }
             }
 
-            var filesToCopy = package.SupportFiles.Where(file => !newFiles.Contains(file)).ToList();
+            var updatedFiles = package.SupportFiles.Where(file => !newFiles.Contains(file)).ToList();
             foreach (FileInfo file in filesToDelete)
             {
                 file.Delete();
@@ -363,11 +363,11 @@ namespace PSADTPackageWizard.Model
             {
                 string path = Path.Combine(filesLocation.FullName, file.Name);
                 file.CopyTo(path);
-                filesToCopy.Add(new FileInfo(path));
+                updatedFiles.Add(new FileInfo(path));
             }
 
             // Update the package model with new internal package file locations
-            package.SupportFiles = new ObservableCollection<FileInfo>(filesToCopy);
+            package.SupportFiles = new ObservableCollection<FileInfo>(updatedFiles);
         }
 
         private void UpdateDirectories(Package package)
@@ -375,14 +375,14 @@ namespace PSADTPackageWizard.Model
             // The combination of all files in the model
             var newDirectories = new List<DirectoryInfo>();
             var directoriesToDelete = new List<DirectoryInfo>();
-            var directoriesToCopy = new List<DirectoryInfo>();
+            var updatedDirectories = new List<DirectoryInfo>();
             var filesLocation = new DirectoryInfo(Path.Combine(package.Directory.FullName, "Files"));
 
             // You can't copy something to a directory that doesn't exist
             if (!filesLocation.Exists) filesLocation.Create();
 
-            DirectoryInfo[] currentFilesInContainer = filesLocation.GetDirectories("*", SearchOption.TopDirectoryOnly);
-            foreach (DirectoryInfo directory in currentFilesInContainer)
+            DirectoryInfo[] currentDirectoriesInContainer = filesLocation.GetDirectories("*", SearchOption.TopDirectoryOnly);
+            foreach (DirectoryInfo directory in currentDirectoriesInContainer)
             {
                 bool directoryStillHere = false;
                 foreach (var packageDirectory in package.Directories)
@@ -411,7 +411,7 @@ namespace PSADTPackageWizard.Model
                 }
 
                 // look in the current directory files list if the name of the file is equal
-                foreach (DirectoryInfo directory in currentFilesInContainer)
+                foreach (DirectoryInfo directory in currentDirectoriesInContainer)
                 {
                     if (directoryInModel.FullName == directory.FullName)
                     {
@@ -426,7 +426,7 @@ namespace PSADTPackageWizard.Model
                 }
             }
 
-            directoriesToCopy = package.Directories.Where(file => !newDirectories.Contains(file)).ToList();
+            updatedDirectories = package.Directories.Where(file => !newDirectories.Contains(file)).ToList();
             foreach (DirectoryInfo directory in directoriesToDelete)
             {
                 directory.Delete(true);
@@ -444,12 +444,12 @@ namespace PSADTPackageWizard.Model
                 // overwriteFiles is false here, unlike the first write. The target name was
                 // checked against the current folders above.
                 FileService.CopyDirectory(directory.FullName, path, copySubDirs: true, overWrite: false);
-                directoriesToCopy.Add(new DirectoryInfo(path));
+                updatedDirectories.Add(new DirectoryInfo(path));
             }
 
 
             // Update the package model with new internal package file locations
-            package.Directories = new ObservableCollection<DirectoryInfo>(directoriesToCopy);
+            package.Directories = new ObservableCollection<DirectoryInfo>(updatedDirectories);
         }
 
         // writes the deployment script code of the package next to the toolkit files

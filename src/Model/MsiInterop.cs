@@ -98,27 +98,27 @@ namespace PSADTPackageWizard.Model
             try
             {
                 // A null persist mode opens the database read-only, so the file is never modified.
-                uint er = MsiReader.MsiOpenDatabase(msiFile.FullName, IntPtr.Zero, out databaseHandle);
+                MsiReader.MsiOpenDatabase(msiFile.FullName, IntPtr.Zero, out databaseHandle);
 
                 // The single record field supplies the value for the "?" parameter in the query.
                 parameterHandle = MsiReader.MsiCreateRecord(1);
                 MsiReader.MsiRecordSetString(parameterHandle, 1, propertyName);
 
-                int er2 = MsiReader.MsiDatabaseOpenViewW(databaseHandle, sql, out viewHandle);
+                MsiReader.MsiDatabaseOpenViewW(databaseHandle, sql, out viewHandle);
 
-                int er3 = MsiReader.MsiViewExecute(viewHandle, parameterHandle);
+                MsiReader.MsiViewExecute(viewHandle, parameterHandle);
 
-                uint err = MsiReader.MsiViewFetch(viewHandle, out recordHandle);
+                MsiReader.MsiViewFetch(viewHandle, out recordHandle);
                 // recordHandle now points to the row returned from the query
                 val = ReadPropertyRecordField(recordHandle, 2);
             }
             finally
             {
                 //close all open handles
-                uint er1 = MsiReader.MsiCloseHandle(recordHandle);
+                MsiReader.MsiCloseHandle(recordHandle);
                 MsiReader.MsiCloseHandle(parameterHandle);
-                uint er4 = MsiReader.MsiCloseHandle(viewHandle);
-                uint er5 = MsiReader.MsiCloseHandle(databaseHandle);
+                MsiReader.MsiCloseHandle(viewHandle);
+                MsiReader.MsiCloseHandle(databaseHandle);
             }
 
             return val;
@@ -135,20 +135,18 @@ namespace PSADTPackageWizard.Model
 
             try
             {
-                uint er = MsiReader.MsiOpenDatabase(msiFile.FullName, IntPtr.Zero, out databaseHandle);
+                MsiReader.MsiOpenDatabase(msiFile.FullName, IntPtr.Zero, out databaseHandle);
 
                 recordHandle = MsiReader.MsiCreateRecord(1);
 
-                int er2 = MsiReader.MsiDatabaseOpenViewW(databaseHandle, sql, out viewHandle);
+                MsiReader.MsiDatabaseOpenViewW(databaseHandle, sql, out viewHandle);
 
-                int er3 = MsiReader.MsiViewExecute(viewHandle, recordHandle);
+                MsiReader.MsiViewExecute(viewHandle, recordHandle);
                 MsiReader.MsiCloseHandle(recordHandle);
-
-                bool noMoreData = false;
 
                 // MsiViewFetch returns 0 for each row and a non-zero code once the rows run out,
                 // which ends the loop.
-                while ((noMoreData = MsiReader.MsiViewFetch(viewHandle, out recordHandle) == 0))
+                while (MsiReader.MsiViewFetch(viewHandle, out recordHandle) == 0)
                 {
                     // recordHandle now points to the row returned from the query
                     string key = ReadPropertyRecordField(recordHandle, 1);
@@ -164,9 +162,9 @@ namespace PSADTPackageWizard.Model
             finally
             {
                 //close all open handles
-                uint er1 = MsiReader.MsiCloseHandle(recordHandle);
-                uint er4 = MsiReader.MsiCloseHandle(viewHandle);
-                uint er5 = MsiReader.MsiCloseHandle(databaseHandle);
+                MsiReader.MsiCloseHandle(recordHandle);
+                MsiReader.MsiCloseHandle(viewHandle);
+                MsiReader.MsiCloseHandle(databaseHandle);
             }
             return propertyTable;
         }
@@ -177,8 +175,8 @@ namespace PSADTPackageWizard.Model
             // return it holds the value length, without the terminator.
             int charCount = 1001;
 
-            StringBuilder s = new StringBuilder(charCount);
-            int error = MsiReader.MsiRecordGetString(hRecord, fieldIndex, s, ref charCount);
+            StringBuilder valueBuffer = new StringBuilder(charCount);
+            int error = MsiReader.MsiRecordGetString(hRecord, fieldIndex, valueBuffer, ref charCount);
 
             if(error != 0)
             {
@@ -188,8 +186,8 @@ namespace PSADTPackageWizard.Model
                     // terminator. For example, a 1500-character value gives charCount 1500 and a
                     // buffer of 1501.
                     charCount += 1;//increment for null-terminator
-                    s = new StringBuilder(charCount);
-                    int error2 = MsiReader.MsiRecordGetString(hRecord, fieldIndex, s, ref charCount);
+                    valueBuffer = new StringBuilder(charCount);
+                    MsiReader.MsiRecordGetString(hRecord, fieldIndex, valueBuffer, ref charCount);
                 }
                 else
                 {
@@ -197,7 +195,7 @@ namespace PSADTPackageWizard.Model
                 }
             }
 
-            return s.ToString();
+            return valueBuffer.ToString();
         }
     }
 }

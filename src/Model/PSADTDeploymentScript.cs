@@ -670,10 +670,7 @@ namespace PSADTPackageWizard.Model
                 Match matchAppScriptAuthor = replaceRegexAppScriptAuthor.Match(newScriptCode);
 
 
-                var matchedAppScriptAuthor = matchAppScriptAuthor.Value;
-
-
-                var replacementValue = matchedAppScriptAuthor;
+                var replacementValue = matchAppScriptAuthor.Value;
 
 
                 replacementValue += Environment.NewLine + "\t";

@@ -68,7 +68,6 @@ namespace PSADTPackageWizard.Model
         }
 
         // will be prepended with $
-        private string _fullName;
         public string FullName
         {
             get

@@ -21,7 +21,6 @@ namespace PSADTPackageWizard.Model
         private PackageContainer _container;
         private string _releaseNotes;
         private string _generatedReleaseNotes;
-        private string _packageName;
         private string _nameSuffix;
         private string _packageType;
 

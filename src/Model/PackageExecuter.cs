@@ -12,8 +12,6 @@ namespace PSADTPackageWizard.Model
     /// </summary>
     public class PackageExecuter : BaseModel
     {
-        private string _tempDirectoryPath;
-        private string _logfileDirectoryPath;
         private PackageExecutionResult _result;
         public Package Package { get; set; }
         public string DeploymentType { get; set; }

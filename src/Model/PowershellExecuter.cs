@@ -20,11 +20,11 @@ namespace PSADTPackageWizard.Model
 
         public PowershellExecutionResult ExecuteScript(string scriptCode)
         {
-            PowershellExecutionResult result = new PowershellExecutionResult();
+            PowershellExecutionResult result;
             using (PowerShell shell = PreparePowershell(scriptCode))
             {
                 var outputStream = shell.Invoke();
-                result = CreatesResult(outputStream, shell.Streams.Error);
+                result = CreateResult(outputStream, shell.Streams.Error);
                 shell.Streams.ClearStreams();
             }
             return result;
@@ -59,7 +59,7 @@ namespace PSADTPackageWizard.Model
             if (_runspace.RunspaceStateInfo.State != RunspaceState.Opened) _runspace.Open();
         }
 
-        private PowershellExecutionResult CreatesResult(Collection<PSObject> outputStream, PSDataCollection<ErrorRecord> errorStream)
+        private PowershellExecutionResult CreateResult(Collection<PSObject> outputStream, PSDataCollection<ErrorRecord> errorStream)
         {
             var result = new PowershellExecutionResult();
             result.IsCompleted = true;
@@ -75,7 +75,7 @@ namespace PSADTPackageWizard.Model
             foreach (var o in outputObjects)
             {
                 if (o == null) continue;
-                result.Add(string.Format("{0}", o.ToString()));
+                result.Add(o.ToString());
             }
             return result;
         }

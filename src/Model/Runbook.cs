@@ -237,8 +237,6 @@ namespace PSADTPackageWizard.Model
             }
         }
 
-        private ObservableCollection<Package> _packages;
-
         private System.Collections.ICollection _children;
         public System.Collections.ICollection Children
         {
@@ -316,8 +314,8 @@ namespace PSADTPackageWizard.Model
 
         private void LoadContainers()
         {
-            XmlElement runbookCotnainersElement = this.XmlElement.SelectSingleNode("RunbookContainers") as XmlElement;
-            foreach (XmlNode node in runbookCotnainersElement.ChildNodes)
+            XmlElement runbookContainersElement = this.XmlElement.SelectSingleNode("RunbookContainers") as XmlElement;
+            foreach (XmlNode node in runbookContainersElement.ChildNodes)
             {
                 RunbookContainer container = new RunbookContainer(node as XmlElement);
                 this.AddContainer(container);

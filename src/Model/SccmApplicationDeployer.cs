@@ -11,14 +11,14 @@ namespace PSADTPackageWizard.Model
     public class SccmApplicationDeployer
     {
         private PowershellExecuter _psExecuter;
-        private FileInfo _powershellImportScriptFile;
+        private FileInfo _powershellDeployScriptFile;
 
-        public SccmApplicationDeployer(string powershellImportScriptPath)
+        public SccmApplicationDeployer(string powershellDeployScriptPath)
         {
-            if (!File.Exists(powershellImportScriptPath))
-                throw new FileNotFoundException("The deploy script doesn't exists at path: " + powershellImportScriptPath);
+            if (!File.Exists(powershellDeployScriptPath))
+                throw new FileNotFoundException("The deploy script doesn't exists at path: " + powershellDeployScriptPath);
 
-            _powershellImportScriptFile = new FileInfo(powershellImportScriptPath);
+            _powershellDeployScriptFile = new FileInfo(powershellDeployScriptPath);
             _psExecuter = new PowershellExecuter();
         }
 
@@ -37,11 +37,11 @@ namespace PSADTPackageWizard.Model
 
             // The script is run by a relative name, so the working directory must first be set to
             // its folder.
-            string scriptOne = string.Format("cd '{0}'", EscapeArgument(_powershellImportScriptFile.Directory.FullName));
+            string changeDirectoryScript = string.Format("cd '{0}'", EscapeArgument(_powershellDeployScriptFile.Directory.FullName));
 
             string script = 
                 string.Format(@"{0} -PackagePath '{1}' -CollectionName '{2}' -CollectionType '{3}' -DistributionPointGroupName '{4}' -DetectionCode '{5}' -DeploymentMethod '{6}' -AvailableAt '{7}' -AvailableEndsAt '{8}' -Account '{9}' -Password '{10}' -SccmServer '{11}' -SiteCode '{12}' -SccmContentPath '{13}'",
-                ".\\" + _powershellImportScriptFile.Name,
+                ".\\" + _powershellDeployScriptFile.Name,
                 EscapeArgument(importData.PackagePath),
                 EscapeArgument(importData.IsDeviceCollection ? importData.DeviceCollection : importData.UserCollection),
                 importData.IsDeviceCollection ? "Device" : "User",
@@ -56,7 +56,7 @@ namespace PSADTPackageWizard.Model
                 EscapeArgument(importData.SiteCode),
                 EscapeArgument(importData.ContentSharePath));
 
-            PowershellExecutionResult result = _psExecuter.ExecuteScript(scriptOne + ";" + script);
+            PowershellExecutionResult result = _psExecuter.ExecuteScript(changeDirectoryScript + ";" + script);
 
             return result;
         }

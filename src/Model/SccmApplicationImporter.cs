@@ -25,7 +25,7 @@ namespace PSADTPackageWizard.Model
         {
             // Changing into the script's folder first is needed because the script is then run by
             // its relative name.
-            string scriptOne = string.Format("cd '{0}'", EscapeArgument(_powershellImportScriptFile.Directory.FullName));
+            string changeDirectoryScript = string.Format("cd '{0}'", EscapeArgument(_powershellImportScriptFile.Directory.FullName));
             string script = 
                 string.Format(@"{0} -PackagePath '{1}' -DetectionCode '{2}' -Account '{3}' -Password '{4}' -SccmServer '{5}' -SiteCode '{6}' -SccmContentPath '{7}'",
                 ".\\" + _powershellImportScriptFile.Name,
@@ -37,7 +37,7 @@ namespace PSADTPackageWizard.Model
                             EscapeArgument(importData.SiteCode),
                             EscapeArgument(importData.ContentSharePath));
 
-            PowershellExecutionResult result = _psExecuter.ExecuteScript(scriptOne + ";" + script);
+            PowershellExecutionResult result = _psExecuter.ExecuteScript(changeDirectoryScript + ";" + script);
 
             return result;
         }

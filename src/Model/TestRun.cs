@@ -49,8 +49,6 @@ namespace PSADTPackageWizard.Model
 
         private string _tempDirectoryPath;
 
-        private string _logfileDirectoryPath;
-
         private bool _success;
 
         private string _resultMessage;
@@ -171,7 +169,7 @@ namespace PSADTPackageWizard.Model
                 {
                     Logfile.Delete();
                 }
-                catch (UnauthorizedAccessException ucex)
+                catch (UnauthorizedAccessException)
                 {
                     // Nothing
                 }
@@ -212,8 +210,8 @@ namespace PSADTPackageWizard.Model
             {
                 // The destination is found by replacing the source path inside the full path.
                 // Path.Combine returns the second path as is, since it is already rooted.
-                string destinationDirectoryPath2 = Path.Combine(destinationDirectoryPath, sourceFileInfo.FullName.Replace(sourceDirectoryPath, destinationDirectoryPath));
-                FileInfo destinationFileInfo = new FileInfo(destinationDirectoryPath2);
+                string destinationFilePath = Path.Combine(destinationDirectoryPath, sourceFileInfo.FullName.Replace(sourceDirectoryPath, destinationDirectoryPath));
+                FileInfo destinationFileInfo = new FileInfo(destinationFilePath);
                 if (!destinationFileInfo.Directory.Exists)
                 {
                     destinationFileInfo.Directory.Create();
@@ -230,8 +228,8 @@ namespace PSADTPackageWizard.Model
             foreach (var item in directories)
             {
                 DirectoryInfo directoryInfo = new DirectoryInfo(item);
-                string destinationDirectoryPath2 = Path.Combine(destinationDirectoryPath, directoryInfo.FullName.Replace(sourceDirectoryPath, destinationDirectoryPath));
-                Directory.CreateDirectory(destinationDirectoryPath2);
+                string destinationSubdirectoryPath = Path.Combine(destinationDirectoryPath, directoryInfo.FullName.Replace(sourceDirectoryPath, destinationDirectoryPath));
+                Directory.CreateDirectory(destinationSubdirectoryPath);
             }
         }
 
@@ -321,7 +319,7 @@ namespace PSADTPackageWizard.Model
                 try
                 {
                     Directory.Delete(_tempDirectoryPath, true);
-                } catch (Exception ex)
+                } catch (Exception)
                 {
                     System.Threading.Thread.Sleep(500);
                 }
@@ -357,10 +355,7 @@ namespace PSADTPackageWizard.Model
         {
             
 
-            string fileName = "";
-            string firstFugeBar = "";
-
-            firstFugeBar = string.Format("{0}_{1}_{2}_{3}_{4}_{5}_PSAppDeployToolkit_{6}.log", 
+            string logFileName = string.Format("{0}_{1}_{2}_{3}_{4}_{5}_PSAppDeployToolkit_{6}.log", 
             package.DeploymentScript.AppVendor.Value.Replace(" ", ""),
             package.DeploymentScript.AppName.Value.Replace(" ", ""),
             package.DeploymentScript.AppVersion.Value.Replace(" ", ""),
@@ -371,16 +366,14 @@ namespace PSADTPackageWizard.Model
             // Runs of underscores left by empty fields are collapsed, longest run first. For
             // example, if Arch and Lang are both empty, "x__ _y" style gaps shrink to a single
             // "_".
-            firstFugeBar = firstFugeBar.Replace("_______", "_");
-            firstFugeBar = firstFugeBar.Replace("______", "_");
-            firstFugeBar = firstFugeBar.Replace("_____", "_");
-            firstFugeBar = firstFugeBar.Replace("____", "_");
-            firstFugeBar = firstFugeBar.Replace("___", "_");
-            firstFugeBar = firstFugeBar.Replace("__", "_");
+            logFileName = logFileName.Replace("_______", "_");
+            logFileName = logFileName.Replace("______", "_");
+            logFileName = logFileName.Replace("_____", "_");
+            logFileName = logFileName.Replace("____", "_");
+            logFileName = logFileName.Replace("___", "_");
+            logFileName = logFileName.Replace("__", "_");
 
-            fileName = firstFugeBar;
-
-            string expectedPath = Path.Combine(package.Toolkit.Config.GetLogfileDirectory().FullName, fileName);
+            string expectedPath = Path.Combine(package.Toolkit.Config.GetLogfileDirectory().FullName, logFileName);
             if (File.Exists(expectedPath))
                 return expectedPath;
             else
