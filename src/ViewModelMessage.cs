@@ -24,8 +24,7 @@ namespace PSADTPackageWizard
             if (other == null)
                 return false;
 
-            bool result = other.GetMessage() == this.GetMessage();
-            return result;
+            return other.GetMessage() == this.GetMessage();
         }
 
         public override int GetHashCode()

@@ -17,10 +17,10 @@ namespace PSADTPackageWizard.ViewModel
         /// </summary>
         public void AddChildViewModel(BaseChildViewModel childViewModel)
         {
-            string viewModelType = childViewModel.GetType().Name.ToString();
+            string viewModelType = childViewModel.GetType().Name;
 
             if (!ChildViewModels.ContainsKey(viewModelType))
-                ChildViewModels.Add(childViewModel.GetType().Name.ToString(), childViewModel);
+                ChildViewModels.Add(childViewModel.GetType().Name, childViewModel);
             else
                 RefreshChildViewModel(childViewModel);
 
@@ -31,7 +31,7 @@ namespace PSADTPackageWizard.ViewModel
 
         private void RefreshChildViewModel(BaseChildViewModel childViewModel)
         {
-            ChildViewModels[childViewModel.GetType().Name.ToString()] = childViewModel;
+            ChildViewModels[childViewModel.GetType().Name] = childViewModel;
         }
     }
 }

@@ -17,7 +17,6 @@ namespace PSADTPackageWizard.ViewModel
     {
         bool _isAboutPopupOpen;
         bool _isHowToPopupOpen;
-        int _currentYear;
         int _currentTabIndex;
 
         public bool IsAboutPopupOpen
@@ -51,7 +50,7 @@ namespace PSADTPackageWizard.ViewModel
         }
         
         /// <summary>
-        /// Read on every get, so the value is never cached in _currentYear.
+        /// Read on every get, so the value is never cached.
         /// </summary>
         public int CurrentYear { get { return DateTime.Now.Year; } }
         public string Version

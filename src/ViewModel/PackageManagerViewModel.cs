@@ -32,9 +32,6 @@ namespace PSADTPackageWizard.ViewModel
         // This service is used to reload the package library and to create, rename, clone, move or delete packages and package containers
         private IPackageLibraryManager _packageLibraryManager;
 
-        // Is used to collect all psadt toolkits in the library
-        private IPackageContainerRepository _packageContainerRepository;
-
         // The package manager only shows one root container. In this root container all other package containers are stored
         private ObservableCollection<PackageContainer> _packageRootContainers;
 
@@ -91,12 +88,6 @@ namespace PSADTPackageWizard.ViewModel
         #endregion UI controle
 
         #region Filesystem Event triggering control
-
-        // True, if the user manually changed the package library path
-        private bool _isPackageLibraryChangedManually;
-
-        // Time of the last change of the package library
-        private DateTime _lastChangeOfPackageLibraryDateTime;
 
         // True, if the package library is loading
         private bool _isLoadingPackageLibrary;
@@ -1108,8 +1099,8 @@ namespace PSADTPackageWizard.ViewModel
 
             // Add input bindings for return and esc
             InputBindingCollection inputBindings = new InputBindingCollection();
-            InputGesture keyboardD1Return = new KeyGesture(Key.Return);
-            InputBinding keyboardAddPackageContainer = new InputBinding(this.AddPackageContainerCommand, keyboardD1Return);
+            InputGesture keyboardReturn = new KeyGesture(Key.Return);
+            InputBinding keyboardAddPackageContainer = new InputBinding(this.AddPackageContainerCommand, keyboardReturn);
             InputGesture keyboardEsc = new KeyGesture(Key.Escape);
             InputBinding keyboardCancelFlyoutForm = new InputBinding(this.CancelFlyoutFormCommand, keyboardEsc);
             inputBindings.Add(keyboardAddPackageContainer);
@@ -1210,11 +1201,11 @@ namespace PSADTPackageWizard.ViewModel
 
             // Add input bindings for return and esc
             InputBindingCollection inputBindings = new InputBindingCollection();
-            InputGesture keyboardD1Return = new KeyGesture(Key.Return);
-            InputBinding keyboardAddPackageContainer = new InputBinding(this.EditPackageContainerCommand, keyboardD1Return);
+            InputGesture keyboardReturn = new KeyGesture(Key.Return);
+            InputBinding keyboardEditPackageContainer = new InputBinding(this.EditPackageContainerCommand, keyboardReturn);
             InputGesture keyboardEsc = new KeyGesture(Key.Escape);
             InputBinding keyboardCancelFlyoutForm = new InputBinding(this.CancelFlyoutFormCommand, keyboardEsc);
-            inputBindings.Add(keyboardAddPackageContainer);
+            inputBindings.Add(keyboardEditPackageContainer);
             inputBindings.Add(keyboardCancelFlyoutForm);
 
             // Show flyout

@@ -85,7 +85,6 @@ namespace PSADTPackageWizard.ViewModel
                 // the value itself.
                 var isIncrement = value > _currentStepIndex;
                 var isDecrement = value < _currentStepIndex;
-                var isSameValue = !isIncrement && !isDecrement;
 
                 if (isIncrement && !isDecrement)
                     NextStepCommand.Execute(false);
@@ -836,13 +835,12 @@ namespace PSADTPackageWizard.ViewModel
         /// </summary>
         private void GenerateScriptCommand()
         {
-            var scriptCommandLine = "";
             if (SelectedToolkitFunction == null) return;
             var functionName = SelectedToolkitFunction.Name;
             var parametersStr = "";
             foreach(var param in SelectedToolkitFunctionParameters)
             {
-                var paream = "";
+                var parameterText = "";
                 // DataType is lower-cased for the numeric and string checks. The bool and switch
                 // checks compare case by case, so "Bool" or "Switch" is not recognized by them.
                 var isNumericDataType = param.DataType.ToLower() == "integer" ||
@@ -863,31 +861,30 @@ namespace PSADTPackageWizard.ViewModel
                 {
                     if (param.Value.ToLower() == "$true" || param.Value.ToLower() == string.Empty)
                     {
-                        paream = $" -{param.Name} ";
+                        parameterText = $" -{param.Name} ";
                     }
                 }
                 else if (isBooleanDataType)
                 {
-                    paream = $" -{param.Name} {param.Value} ";
+                    parameterText = $" -{param.Name} {param.Value} ";
                 }
                 else if (isNumericDataType)
                 {
-                    paream = $" -{param.Name} {param.Value} ";
+                    parameterText = $" -{param.Name} {param.Value} ";
                 }
                 else if (isStringDataType)
                 {
                     // Only string parameters are put in double quotes. Example: Name "Path" with
                     // value C:\x gives ` -Path "C:\x"`.
-                    paream = $" -{param.Name} \"{param.Value}\"";
+                    parameterText = $" -{param.Name} \"{param.Value}\"";
                 }
-                else paream = $" -{param.Name} {param.Value}";
-                parametersStr += paream;
+                else parameterText = $" -{param.Name} {param.Value}";
+                parametersStr += parameterText;
             }
 
             // A space is always placed after the function name, and each parameter adds its own
             // leading space, so the result has two spaces there when parameters exist.
-            scriptCommandLine = functionName + " " + parametersStr;
-            ScriptCommandLine = scriptCommandLine;
+            ScriptCommandLine = functionName + " " + parametersStr;
         }
 
         private void OnGeneratePackageNameCommand(object strObj)
@@ -1087,7 +1084,7 @@ namespace PSADTPackageWizard.ViewModel
         private string InsertEnvironmentVariableInPath(string path)
         {
             string resultPath = path;
-            var winDirEnvEntry = new System.Collections.DictionaryEntry("", "");
+            var longestMatchingEntry = new System.Collections.DictionaryEntry("", "");
             var curEnvEntryList = new Dictionary<string, string>();
             var toolkitEnvEntryList = new Dictionary<string, string>();
             var dicEntries = Environment.GetEnvironmentVariables(EnvironmentVariableTarget.Process);
@@ -1101,16 +1098,16 @@ namespace PSADTPackageWizard.ViewModel
                 if (path.StartsWith(entry.Value.ToString()))
                 {
                     toolkitEnvEntryList.Add(entry.Key.ToString(), entry.Value.ToString());
-                    if (entry.Value.ToString().Length > winDirEnvEntry.Value.ToString().Length)
+                    if (entry.Value.ToString().Length > longestMatchingEntry.Value.ToString().Length)
                     {
-                        winDirEnvEntry = entry;
+                        longestMatchingEntry = entry;
                     }
                 }
             }
 
-            if (winDirEnvEntry.Key.ToString() != "")
+            if (longestMatchingEntry.Key.ToString() != "")
             {
-                var tkEnvName = winDirEnvEntry.Key.ToString();
+                var tkEnvName = longestMatchingEntry.Key.ToString();
                 // Process variable names are mapped to the toolkit naming: ProgramW6432 becomes
                 // ProgramFiles and "(x86)" becomes X86 before comparing with the toolkit names
                 // that have "env" removed.
@@ -1128,7 +1125,7 @@ namespace PSADTPackageWizard.ViewModel
                     {
                         // If several toolkit variables match, the last one in the list decides the
                         // result.
-                        resultPath = path.Replace(winDirEnvEntry.Value.ToString(), tkEntry.FullName);
+                        resultPath = path.Replace(longestMatchingEntry.Value.ToString(), tkEntry.FullName);
                     }
                 }
             }
@@ -1188,8 +1185,7 @@ namespace PSADTPackageWizard.ViewModel
         #region OnCommandExecute methods
         private bool CanExecuteSaveCommand()
         {
-            var validFlag = true;
-            return validFlag;
+            return true;
         }
 
         /// <summary>
@@ -1216,7 +1212,6 @@ namespace PSADTPackageWizard.ViewModel
             if (!CheckUniquenessOfPackageName())
             {
                 var normalPackageName = CurrentPackage.PackageName;
-                var curTime = DateTime.Now;
                 CurrentPackage.NameSuffix = "-" + DateTime.Now.ToString("yyyyMMddHHmmss");
 
                 var result = await DialogManager.ShowMessageAsync(Application.Current.MainWindow as MahApps.Metro.Controls.MetroWindow, "", $"A package with the generated Name {normalPackageName} already exists in the package folder. \n\nDo you want to save this package with the following name?\n\n" + CurrentPackage.PackageName, MessageDialogStyle.AffirmativeAndNegative, new MetroDialogSettings() { AffirmativeButtonText = "Save", NegativeButtonText = "Cancel" });
@@ -1683,32 +1678,32 @@ namespace PSADTPackageWizard.ViewModel
         private void OnGetGuidCommand()
         {
 
-            var PSExe = System.IO.Path.Combine(Environment.GetEnvironmentVariable("WinDir"), @"System32\WindowsPowerShell\v1.0\PowerShell.exe");
+            var powershellExePath = System.IO.Path.Combine(Environment.GetEnvironmentVariable("WinDir"), @"System32\WindowsPowerShell\v1.0\PowerShell.exe");
 
             // 32 Bit Guids
-            var WinTitle = @"32 Bit Guids";
-            string Command = $"$host.ui.RawUI.WindowTitle = '{WinTitle}'; ";
+            var windowTitle = @"32 Bit Guids";
+            string command = $"$host.ui.RawUI.WindowTitle = '{windowTitle}'; ";
             // These commands are built into a PowerShell script block and run in visible windows
             // that stay open (-NoExit), so the user can read the uninstall entries. The window
             // title says which registry view is listed.
-            Command += "GET-CHILDITEM HKLM:\\SOFTWARE\\MICROSOFT\\WINDOWS\\CURRENTVERSION\\UNINSTALL |FOREACH-OBJECT {GET-ITEMPROPERTY $_.PSPATH} | FT –WRAP DISPLAYNAME,PSCHILDNAME,UNINSTALLSTRING";
+            command += "GET-CHILDITEM HKLM:\\SOFTWARE\\MICROSOFT\\WINDOWS\\CURRENTVERSION\\UNINSTALL |FOREACH-OBJECT {GET-ITEMPROPERTY $_.PSPATH} | FT –WRAP DISPLAYNAME,PSCHILDNAME,UNINSTALLSTRING";
 
             System.Diagnostics.Process getGuidsx86 = new System.Diagnostics.Process();
-            getGuidsx86.StartInfo.FileName = PSExe;
-            getGuidsx86.StartInfo.Arguments = string.Format("{0} -Command \"& {1}\"", "-ExecutionPolicy Bypass -NoProfile -NoLogo -NoExit", "{" + Command + "}");
+            getGuidsx86.StartInfo.FileName = powershellExePath;
+            getGuidsx86.StartInfo.Arguments = string.Format("{0} -Command \"& {1}\"", "-ExecutionPolicy Bypass -NoProfile -NoLogo -NoExit", "{" + command + "}");
             getGuidsx86.StartInfo.WorkingDirectory = Environment.GetEnvironmentVariable("HOMEDRIVE");
 
 
             //64 Bit Guids
 
-            WinTitle = "64 Bit Guids";
-            Command = $"$host.ui.RawUI.WindowTitle = '{WinTitle}'; ";
-            Command += "GET-CHILDITEM HKLM:\\SOFTWARE\\WOW6432NODE\\MICROSOFT\\WINDOWS\\CURRENTVERSION\\UNINSTALL | FOREACH-OBJECT {GET-ITEMPROPERTY $_.PSPATH} | FT -WRAP DISPLAYNAME,PSCHILDNAME,UNINSTALLSTRING";
+            windowTitle = "64 Bit Guids";
+            command = $"$host.ui.RawUI.WindowTitle = '{windowTitle}'; ";
+            command += "GET-CHILDITEM HKLM:\\SOFTWARE\\WOW6432NODE\\MICROSOFT\\WINDOWS\\CURRENTVERSION\\UNINSTALL | FOREACH-OBJECT {GET-ITEMPROPERTY $_.PSPATH} | FT -WRAP DISPLAYNAME,PSCHILDNAME,UNINSTALLSTRING";
 
 
             System.Diagnostics.Process getGuidsx64 = new System.Diagnostics.Process();
-            getGuidsx64.StartInfo.FileName = PSExe;
-            getGuidsx64.StartInfo.Arguments = string.Format("{0} -Command \"& {1}\"", "-ExecutionPolicy Bypass -NoProfile -NoLogo -NoExit", "{" + Command + "}");
+            getGuidsx64.StartInfo.FileName = powershellExePath;
+            getGuidsx64.StartInfo.Arguments = string.Format("{0} -Command \"& {1}\"", "-ExecutionPolicy Bypass -NoProfile -NoLogo -NoExit", "{" + command + "}");
             getGuidsx64.StartInfo.WorkingDirectory = Environment.GetEnvironmentVariable("HOMEDRIVE");
 
 

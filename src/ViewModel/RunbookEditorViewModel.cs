@@ -15,7 +15,7 @@ namespace PSADTPackageWizard.ViewModel
     public class RunbookEditorViewModel : BaseChildViewModel
     {
         // Public properties
-        public MainWindowViewModel _mainViewModel { get; set; }
+        public MainWindowViewModel MainViewModel { get; set; }
         public Runbook Runbook
         {
             get
@@ -166,7 +166,7 @@ namespace PSADTPackageWizard.ViewModel
         public RunbookEditorViewModel(MainWindowViewModel mainViewModel) : base(mainViewModel)
         {
             mainViewModel.AddChildViewModel(this);
-            _mainViewModel = mainViewModel;
+            MainViewModel = mainViewModel;
 
             // Subscribe to the Communicator
             // The package library has been loaded so we have a package library to work with. 

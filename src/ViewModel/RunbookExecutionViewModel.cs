@@ -145,11 +145,11 @@ namespace PSADTPackageWizard.ViewModel
         {
             get
             {
-                return _goBackToRunbookEditorCommand;
+                return _editRunbookCommand;
             }
             set
             {
-                _goBackToRunbookEditorCommand = value;
+                _editRunbookCommand = value;
                 NotifyPropertyChanged("EditRunbookCommand");
             }
         }
@@ -166,16 +166,16 @@ namespace PSADTPackageWizard.ViewModel
                 NotifyPropertyChanged("ShowPackageExecutionResultDetailsCommand");
             }
         }
-        public ICommand ClosDetailsPopupCommand
+        public ICommand CloseDetailsPopupCommand
         {
             get
             {
-                return _closDetailsPopupCommand;
+                return _closeDetailsPopupCommand;
             }
             set
             {
-                _closDetailsPopupCommand = value;
-                NotifyPropertyChanged("ClosDetailsPopupCommand");
+                _closeDetailsPopupCommand = value;
+                NotifyPropertyChanged("CloseDetailsPopupCommand");
             }
         }
 
@@ -195,9 +195,9 @@ namespace PSADTPackageWizard.ViewModel
         private TaskScheduler _taskScheduler;
 
         private ICommand _executeRunbookCommand;
-        private ICommand _goBackToRunbookEditorCommand;
+        private ICommand _editRunbookCommand;
         private ICommand _showPackageExecutionResultDetailsCommand;
-        private ICommand _closDetailsPopupCommand;
+        private ICommand _closeDetailsPopupCommand;
 
         private MainWindowViewModel _mainViewModel;
 
@@ -227,7 +227,7 @@ namespace PSADTPackageWizard.ViewModel
             ExecuteRunbookCommand = new DelegateCommand((param) => OnExecuteRunbookCommand(), (param) => OnCanExecuteRunbookCommand());
             EditRunbookCommand = new DelegateCommand((param) => OnEditRunbookCommand(), (param) => OnCanEditRunbookCommand());
             ShowPackageExecutionResultDetailsCommand = new DelegateCommand((param) => OnShowPackageExecutionResultDetailsCommand(param));
-            ClosDetailsPopupCommand = new DelegateCommand((param) => OnCloseDetailsPopupCommand());
+            CloseDetailsPopupCommand = new DelegateCommand((param) => OnCloseDetailsPopupCommand());
             // The scheduler is taken from the constructing thread's context, so this view model
             // must be created on the UI thread.
             _taskScheduler = TaskScheduler.FromCurrentSynchronizationContext();

@@ -155,10 +155,10 @@ namespace PSADTPackageWizard.ViewModel
 
         public ICommand AddRunbookCommand { get; set; }
         public ICommand SaveRunbooksCommand { get; set; }
-        public ICommand ShowAddPackageContainerFlyoutFormCommand { get; set; }
+        public ICommand ShowAddRunbookContainerFlyoutFormCommand { get; set; }
         public ICommand AddRunbookContainerCommand { get; set; }
         public ICommand ShowEditRunbookCommand { get; set; }
-        public ICommand ShowEditPackageContainerFlyoutFormCommand { get; set; }
+        public ICommand ShowEditRunbookContainerFlyoutFormCommand { get; set; }
         public ICommand EditRunbookContainerCommand { get; set; }
         public ICommand CancelFlyoutCommand { get; set; }
         public ICommand ShowRunbookExecutionCommand { get; set; }
@@ -214,16 +214,16 @@ namespace PSADTPackageWizard.ViewModel
 
             this.SaveRunbooksCommand = new DelegateCommand(param => this.OnSaveRunbooksCommand());
 
-            this.ShowAddPackageContainerFlyoutFormCommand = new DelegateCommand(param => this.OnShowAddPackageContainerFlyoutFormCommand(),
-                                                                                    param => this.OnCanShowAddPackageContainerFlyoutFormCommand());
+            this.ShowAddRunbookContainerFlyoutFormCommand = new DelegateCommand(param => this.OnShowAddRunbookContainerFlyoutFormCommand(),
+                                                                                    param => this.OnCanShowAddRunbookContainerFlyoutFormCommand());
 
             this.AddRunbookContainerCommand = new DelegateCommand(param => this.OnAddRunbookContainerCommand());
             
             this.ShowEditRunbookCommand = new DelegateCommand(param => this.OnShowEditRunbookCommand(param),
                                                                 param => this.OnCanShowEditRunbookCommand());
 
-            this.ShowEditPackageContainerFlyoutFormCommand = new DelegateCommand(param => this.OnShowEditPackageContainerFlyoutFormCommand(),
-                                                                                    param => this.OnCanShowAddPackageContainerFlyoutFormCommand());
+            this.ShowEditRunbookContainerFlyoutFormCommand = new DelegateCommand(param => this.OnShowEditRunbookContainerFlyoutFormCommand(),
+                                                                                    param => this.OnCanShowAddRunbookContainerFlyoutFormCommand());
 
             this.EditRunbookContainerCommand = new DelegateCommand(param => this.OnEditRunbookContainerCommand());
             
@@ -255,8 +255,8 @@ namespace PSADTPackageWizard.ViewModel
             RunbookContainer rootRunbookContainer = null;
             // Only the first RunbookContainer under the first Runbooks element is the root. If it
             // is missing, the tree stays as it was and no Loaded messages are sent.
-            var xmlNode = "//Runbooks[1]/RunbookContainer[1]";
-            var rootElement = this._runbooksXmlDocument.SelectSingleNode(xmlNode) as XmlElement;
+            var rootXPath = "//Runbooks[1]/RunbookContainer[1]";
+            var rootElement = this._runbooksXmlDocument.SelectSingleNode(rootXPath) as XmlElement;
             if (rootElement != null)
             {
                 rootRunbookContainer = new RunbookContainer(rootElement);
@@ -382,10 +382,10 @@ namespace PSADTPackageWizard.ViewModel
             // Created through the document so the element belongs to it and can be inserted later.
             // Here it is only handed to the editor and is not yet attached to the tree.
             var runbookElement = this._runbooksXmlDocument.CreateElement("Runbook");
-            Runbook selectedRunbook = new Runbook(runbookElement);
+            Runbook newRunbook = new Runbook(runbookElement);
             
-            selectedRunbook.Container = container;
-            Communicator.NotifyRegistered(new ViewModelMessage(ViewModelMessages.AddRunbook), selectedRunbook);
+            newRunbook.Container = container;
+            Communicator.NotifyRegistered(new ViewModelMessage(ViewModelMessages.AddRunbook), newRunbook);
             
 
             ShowRunbookEditor();
@@ -395,8 +395,8 @@ namespace PSADTPackageWizard.ViewModel
         {
             var container = this.SelectedRunbookContainer;
 
-            var checkIfExits = this.RunbookContainerNameExists(this.CurrentAddingRunbookContainerName);
-            if (checkIfExits)
+            var nameExists = this.RunbookContainerNameExists(this.CurrentAddingRunbookContainerName);
+            if (nameExists)
             {
                 this.IsCurrentRunbookContainerNameNotValid = true;
             }
@@ -423,11 +423,11 @@ namespace PSADTPackageWizard.ViewModel
             }
         }
 
-        private bool OnCanShowAddPackageContainerFlyoutFormCommand()
+        private bool OnCanShowAddRunbookContainerFlyoutFormCommand()
         {
             return this.SelectedRunbookContainer != null && this.SelectedRunbook == null;
         }
-        private void OnShowAddPackageContainerFlyoutFormCommand()
+        private void OnShowAddRunbookContainerFlyoutFormCommand()
         {
             if (this.SelectedRunbookContainer == null) return;
 
@@ -454,10 +454,10 @@ namespace PSADTPackageWizard.ViewModel
             tb.Text = "Name";
 
             TextBox txt = new TextBox();
-            Binding binding = new Binding("CurrentAddingRunbookContainerName");
-            binding.Mode = BindingMode.TwoWay;
-            binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-            txt.SetBinding(TextBox.TextProperty, binding);
+            Binding containerNameBinding = new Binding("CurrentAddingRunbookContainerName");
+            containerNameBinding.Mode = BindingMode.TwoWay;
+            containerNameBinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+            txt.SetBinding(TextBox.TextProperty, containerNameBinding);
             
 
             stackPanel.Children.Add(tb);
@@ -468,11 +468,11 @@ namespace PSADTPackageWizard.ViewModel
             tb = new TextBlock();
             tb.Text = "The name is already in use.";
             tb.Foreground = Brushes.Red;
-            Binding binding2 = new Binding("IsCurrentRunbookContainerNameNotValid");
-            binding2.Mode = BindingMode.TwoWay;
-            binding2.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-            binding2.Converter = new BoolToVisibility();
-            tb.SetBinding(TextBlock.VisibilityProperty, binding2);
+            Binding nameIsInvalidBinding = new Binding("IsCurrentRunbookContainerNameNotValid");
+            nameIsInvalidBinding.Mode = BindingMode.TwoWay;
+            nameIsInvalidBinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+            nameIsInvalidBinding.Converter = new BoolToVisibility();
+            tb.SetBinding(TextBlock.VisibilityProperty, nameIsInvalidBinding);
 
             stackPanel.Children.Add(tb);
 
@@ -490,10 +490,10 @@ namespace PSADTPackageWizard.ViewModel
             cancelButton.Content = "Cancel";
             cancelButton.Command = this.CancelFlyoutCommand;
 
-            Grid grid2 = new Grid();
-            grid2.Children.Add(addButton);
-            grid2.Children.Add(cancelButton);
-            stackPanel.Children.Add(grid2);
+            Grid buttonGrid = new Grid();
+            buttonGrid.Children.Add(addButton);
+            buttonGrid.Children.Add(cancelButton);
+            stackPanel.Children.Add(buttonGrid);
 
             grid.Children.Add(stackPanel);
 
@@ -503,11 +503,11 @@ namespace PSADTPackageWizard.ViewModel
             InputBindingCollection inputBindings = new InputBindingCollection();
             // Enter submits and Escape cancels. The bindings are placed on the flyout so they work
             // while it has focus.
-            InputGesture Key_Enter = new KeyGesture(Key.Enter);
-            InputBinding bindingAddContainer = new InputBinding(this.AddRunbookContainerCommand, Key_Enter);
+            InputGesture keyEnter = new KeyGesture(Key.Enter);
+            InputBinding bindingAddContainer = new InputBinding(this.AddRunbookContainerCommand, keyEnter);
 
-            InputGesture Key_Esc = new KeyGesture(Key.Escape);
-            InputBinding bindingCancel = new InputBinding(this.CancelFlyoutCommand, Key_Esc);
+            InputGesture keyEscape = new KeyGesture(Key.Escape);
+            InputBinding bindingCancel = new InputBinding(this.CancelFlyoutCommand, keyEscape);
 
             inputBindings.Add(bindingAddContainer);
             inputBindings.Add(bindingCancel);
@@ -547,8 +547,8 @@ namespace PSADTPackageWizard.ViewModel
         {
             // The element being edited also carries the current name, so submitting it unchanged
             // is reported as in use.
-            var checkIfExits = this.RunbookContainerNameExists(this.CurrentEditingRunbookContainerName);
-            if (checkIfExits)
+            var nameExists = this.RunbookContainerNameExists(this.CurrentEditingRunbookContainerName);
+            if (nameExists)
             {
                 this.IsCurrentRunbookContainerNameNotValid = true;
             }
@@ -563,7 +563,7 @@ namespace PSADTPackageWizard.ViewModel
             }
         }
 
-        private void OnShowEditPackageContainerFlyoutFormCommand()
+        private void OnShowEditRunbookContainerFlyoutFormCommand()
         {
             if (this.SelectedRunbookContainer == null) return;
 
@@ -589,10 +589,10 @@ namespace PSADTPackageWizard.ViewModel
             tb.Text = "Name";
 
             TextBox txt = new TextBox();
-            Binding binding = new Binding("CurrentEditingRunbookContainerName");
-            binding.Mode = BindingMode.TwoWay;
-            binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-            txt.SetBinding(TextBox.TextProperty, binding);
+            Binding containerNameBinding = new Binding("CurrentEditingRunbookContainerName");
+            containerNameBinding.Mode = BindingMode.TwoWay;
+            containerNameBinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+            txt.SetBinding(TextBox.TextProperty, containerNameBinding);
             
 
             stackPanel.Children.Add(tb);
@@ -603,21 +603,21 @@ namespace PSADTPackageWizard.ViewModel
             tb = new TextBlock();
             tb.Text = "The name is already in use.";
             tb.Foreground = Brushes.Red;
-            Binding binding2 = new Binding("IsCurrentRunbookContainerNameNotValid");
-            binding2.Mode = BindingMode.TwoWay;
-            binding2.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-            binding2.Converter = new BoolToVisibility();
-            tb.SetBinding(TextBlock.VisibilityProperty, binding2);
+            Binding nameIsInvalidBinding = new Binding("IsCurrentRunbookContainerNameNotValid");
+            nameIsInvalidBinding.Mode = BindingMode.TwoWay;
+            nameIsInvalidBinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+            nameIsInvalidBinding.Converter = new BoolToVisibility();
+            tb.SetBinding(TextBlock.VisibilityProperty, nameIsInvalidBinding);
 
             stackPanel.Children.Add(tb);
 
             stackPanel.Children.Add(new TextBlock());
 
-            Button addButton = new Button();
-            addButton.Width = 100;
-            addButton.HorizontalAlignment = HorizontalAlignment.Left;
-            addButton.Content = "Edit";
-            addButton.Command = this.EditRunbookContainerCommand;
+            Button confirmButton = new Button();
+            confirmButton.Width = 100;
+            confirmButton.HorizontalAlignment = HorizontalAlignment.Left;
+            confirmButton.Content = "Edit";
+            confirmButton.Command = this.EditRunbookContainerCommand;
 
             Button cancelButton = new Button();
             cancelButton.Width = 100;
@@ -625,10 +625,10 @@ namespace PSADTPackageWizard.ViewModel
             cancelButton.Content = "Cancel";
             cancelButton.Command = this.CancelFlyoutCommand;
 
-            Grid grid2 = new Grid();
-            grid2.Children.Add(addButton);
-            grid2.Children.Add(cancelButton);
-            stackPanel.Children.Add(grid2);
+            Grid buttonGrid = new Grid();
+            buttonGrid.Children.Add(confirmButton);
+            buttonGrid.Children.Add(cancelButton);
+            stackPanel.Children.Add(buttonGrid);
 
             grid.Children.Add(stackPanel);
 
@@ -638,13 +638,13 @@ namespace PSADTPackageWizard.ViewModel
             this._beforeEditingRunbookContainerName = this.SelectedRunbookContainer.Name;
 
             InputBindingCollection inputBindings = new InputBindingCollection();
-            InputGesture Key_Enter = new KeyGesture(Key.Enter);
-            InputBinding bindingAddContainer = new InputBinding(this.EditRunbookContainerCommand, Key_Enter);
+            InputGesture keyEnter = new KeyGesture(Key.Enter);
+            InputBinding bindingEditContainer = new InputBinding(this.EditRunbookContainerCommand, keyEnter);
 
-            InputGesture Key_Esc = new KeyGesture(Key.Escape);
-            InputBinding bindingCancel = new InputBinding(this.CancelFlyoutCommand, Key_Esc);
+            InputGesture keyEscape = new KeyGesture(Key.Escape);
+            InputBinding bindingCancel = new InputBinding(this.CancelFlyoutCommand, keyEscape);
 
-            inputBindings.Add(bindingAddContainer);
+            inputBindings.Add(bindingEditContainer);
             inputBindings.Add(bindingCancel);
 
             this.ShowFlyout(header, grid, 250, inputBindings);

@@ -327,8 +327,7 @@ namespace PSADTPackageWizard.ViewModel
             }
             catch(Exception ex)
             {
-                Exception newEx = new Exception("The Settings couldn't get loaded properly",ex);
-                throw newEx;
+                throw new Exception("The Settings couldn't get loaded properly",ex);
             }
         }
 
@@ -571,7 +570,6 @@ namespace PSADTPackageWizard.ViewModel
         {
             String successMessage = "The Settings are successfully saved!";
             String errorMessage = "";
-            String output = "";
             Boolean wasError = false;
 
             try
