@@ -63,15 +63,12 @@ namespace PSADTPackageWizard
 
         public static string GetFolderPath()
         {
-            string result = string.Empty;
             // Use assembly CodeBase path
             UriBuilder uri = new UriBuilder(Assembly.GetExecutingAssembly().GetName().CodeBase);
             // Unescaping turns %20 and similar sequences in the URI path back into file path
             // characters.
             string curAssemblyPath = Uri.UnescapeDataString(uri.Path);
-            result = Path.GetDirectoryName(curAssemblyPath);
-
-            return result;
+            return Path.GetDirectoryName(curAssemblyPath);
         }
 
         public static string GetAppDataFolderPath()
@@ -147,16 +144,16 @@ namespace PSADTPackageWizard
 
             // Covers an existing app-data folder that lacks Logs; a missing folder is recreated
             // and re-seeded by the call.
-            string WriteLog = Path.Combine(GetAppDataFolderPath(), "Logs");
-            if (!Directory.Exists(WriteLog)) Directory.CreateDirectory(WriteLog);
-            string WriteLogFile = Path.Combine(WriteLog, "Exceptions.txt");
+            string logDirectoryPath = Path.Combine(GetAppDataFolderPath(), "Logs");
+            if (!Directory.Exists(logDirectoryPath)) Directory.CreateDirectory(logDirectoryPath);
+            string logFilePath = Path.Combine(logDirectoryPath, "Exceptions.txt");
 
-            File.AppendAllText(WriteLogFile, "\r\n" + errorMessage);
+            File.AppendAllText(logFilePath, "\r\n" + errorMessage);
 
             e.Handled = true;
             MessageBoxResult messageBoxResult = MessageBox.Show("An error occurred:\r\n" + e.Exception.Message + "\r\n\r\nThe error details are saved to the Exceptions.txt file located in the Appdata folder of the Software. \r\n\r\nIt would be nice if you could get in contact with us and send us the Exceptions.txt with a short description when or how the error occurred. \r\n\r\nDo you want to open the Exception.txt before the Software gets closed?", "Error occurred", System.Windows.MessageBoxButton.OKCancel, System.Windows.MessageBoxImage.Error);
             // OK opens the log with its default program, while Cancel just closes.
-            if (messageBoxResult == System.Windows.MessageBoxResult.OK) Process.Start(WriteLogFile);
+            if (messageBoxResult == System.Windows.MessageBoxResult.OK) Process.Start(logFilePath);
             Application.Current.Shutdown();
         }
     }

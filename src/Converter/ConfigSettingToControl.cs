@@ -34,12 +34,12 @@ namespace PSADTPackageWizard.Converter
                     comboBox.Items.Add(val);
 
 
-                    Binding comboboxbinding = new Binding("Value");
-                    comboboxbinding.Mode = BindingMode.TwoWay;
-                    comboboxbinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                    Binding comboBoxBinding = new Binding("Value");
+                    comboBoxBinding.Mode = BindingMode.TwoWay;
+                    comboBoxBinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
                     // The binding targets Text, not the selected item, so values outside the two
                     // choices still show.
-                    comboBox.SetBinding(ComboBox.TextProperty, comboboxbinding);
+                    comboBox.SetBinding(ComboBox.TextProperty, comboBoxBinding);
                     ret = comboBox;
                 }
                 else
@@ -70,14 +70,14 @@ namespace PSADTPackageWizard.Converter
 
             if(setting.DataType.Equals("integer"))
             {
-                NumericUpDown numericUp = new NumericUpDown();
+                NumericUpDown numericUpDown = new NumericUpDown();
                 // Right-to-left places the spinner buttons on the left side.
-                numericUp.FlowDirection = FlowDirection.RightToLeft;
+                numericUpDown.FlowDirection = FlowDirection.RightToLeft;
                 Binding binding = new Binding("Value");
                 binding.Mode = BindingMode.TwoWay;
                 binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                numericUp.SetBinding(NumericUpDown.ValueProperty, binding);
-                ret = numericUp;
+                numericUpDown.SetBinding(NumericUpDown.ValueProperty, binding);
+                ret = numericUpDown;
             }
 
             return ret;

@@ -66,23 +66,23 @@ namespace PSADTPackageWizard.Converter
                     ret = textBox;
                 }else if(variable.DataType == "bool" || variable.DataType == "boolean" || variable.DataType == "switch")
                 {
-                    CheckBox CheckBox = new CheckBox();
+                    CheckBox checkBox = new CheckBox();
                     Binding binding = new Binding("Value");
                     binding.Converter = new PowershellBoolToBool();
                     binding.Mode = BindingMode.TwoWay;
                     binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
 
-                    CheckBox.SetBinding(CheckBox.IsCheckedProperty, binding);
+                    checkBox.SetBinding(CheckBox.IsCheckedProperty, binding);
 
                     // Fire lostfocus when checked or unchecked
 
-                    CheckBox.Checked += new RoutedEventHandler((sender, e) =>
+                    checkBox.Checked += new RoutedEventHandler((sender, e) =>
                     {
                         UIElement parent = (sender as CheckBox).Parent as UIElement;
                         if (parent != null)
                             parent.RaiseEvent(new RoutedEventArgs(UIElement.LostFocusEvent));
                     });
-                    CheckBox.Unchecked += new RoutedEventHandler((sender, e) =>
+                    checkBox.Unchecked += new RoutedEventHandler((sender, e) =>
                     {
                         UIElement parent = (sender as CheckBox).Parent as UIElement;
                         if (parent != null)
@@ -90,7 +90,7 @@ namespace PSADTPackageWizard.Converter
                     });
                     
 
-                    ret = CheckBox;
+                    ret = checkBox;
                 }
                 else
                 {
@@ -156,26 +156,26 @@ namespace PSADTPackageWizard.Converter
            
                 if (variable.DataType == "bool" || variable.DataType == "boolean" || variable.DataType == "switch")
                 {
-                    CheckBox CheckBox = new CheckBox();
+                    CheckBox checkBox = new CheckBox();
                     Binding binding = new Binding("Value");
                     binding.Converter = new PowershellBoolToBool();
                     binding.Mode = BindingMode.TwoWay;
                     binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
 
-                    CheckBox.SetBinding(CheckBox.IsCheckedProperty, binding);
+                    checkBox.SetBinding(CheckBox.IsCheckedProperty, binding);
 
                     // Execute the command when checked or unchecked
 
-                    CheckBox.Checked += new RoutedEventHandler((sender, e) =>
+                    checkBox.Checked += new RoutedEventHandler((sender, e) =>
                     {
                         commandToExecute.Execute(null);
                     });
-                    CheckBox.Unchecked += new RoutedEventHandler((sender, e) =>
+                    checkBox.Unchecked += new RoutedEventHandler((sender, e) =>
                     {
                         commandToExecute.Execute(null);
                     });
 
-                    ret = CheckBox;
+                    ret = checkBox;
                 }
                 else
                 {

@@ -20,8 +20,6 @@ namespace PSADTPackageWizard.View.UserControls {
         /// </summary>
         private void PackagesTreeView_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e) {
             TreeViewItem treeViewItem = VisualUpwardSearch(e.OriginalSource as DependencyObject);
-            TreeView treeView = sender as TreeView;
-            
             if (treeViewItem != null) {
                 treeViewItem.IsSelected = true;
                 e.Handled = true;
@@ -68,8 +66,6 @@ namespace PSADTPackageWizard.View.UserControls {
         }
 
         private void PackageLibraryExpander_Collapsed(object sender, RoutedEventArgs e) {
-            var expander = sender as Expander;
-            
             // Auto lets the column shrink to the collapsed expander.
             packageLibraryColumn.Width = GridLength.Auto;
         }

@@ -74,48 +74,48 @@ namespace PSADTPackageWizard.View.UserControls
         private void DataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             DataGrid datagrid = sender as DataGrid;
-            var test = this.DataContext as PackageWizardViewModel;
-            ObservableCollection<PSADTVariable> lt = new ObservableCollection<PSADTVariable>();
+            var viewModel = this.DataContext as PackageWizardViewModel;
+            ObservableCollection<PSADTVariable> selectedParameters = new ObservableCollection<PSADTVariable>();
             foreach (var item in datagrid.SelectedItems)
             {
-                lt.Add(item as PSADTVariable);
+                selectedParameters.Add(item as PSADTVariable);
             }
-            test.SelectedToolkitFunctionParameters = lt;
+            viewModel.SelectedToolkitFunctionParameters = selectedParameters;
         }
 
         private void DataGrid_Files_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             DataGrid datagrid = sender as DataGrid;
-            var test = this.DataContext as PackageWizardViewModel;
-            ObservableCollection<FileInfo> lt = new ObservableCollection<FileInfo>();
+            var viewModel = this.DataContext as PackageWizardViewModel;
+            ObservableCollection<FileInfo> selectedFiles = new ObservableCollection<FileInfo>();
             foreach (var item in datagrid.SelectedItems)
             {
-                lt.Add(item as FileInfo);
+                selectedFiles.Add(item as FileInfo);
             }
-            test.SelectedFiles = lt;
+            viewModel.SelectedFiles = selectedFiles;
         }
         private void DataGrid_SupportFiles_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             DataGrid datagrid = sender as DataGrid;
             PackageWizardViewModel viewModel = this.DataContext as PackageWizardViewModel;
-            ObservableCollection<System.IO.FileInfo> lt = new ObservableCollection<System.IO.FileInfo>();
+            ObservableCollection<System.IO.FileInfo> selectedSupportFiles = new ObservableCollection<System.IO.FileInfo>();
             foreach (var item in datagrid.SelectedItems)
             {
-                lt.Add(item as System.IO.FileInfo);
+                selectedSupportFiles.Add(item as System.IO.FileInfo);
             }
-            viewModel.SelectedSupportFiles = lt;
+            viewModel.SelectedSupportFiles = selectedSupportFiles;
         }
 
         private void DataGrid_Directories_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             DataGrid datagrid = sender as DataGrid;
-            var test = this.DataContext as PackageWizardViewModel;
-            ObservableCollection<DirectoryInfo> lt = new ObservableCollection<DirectoryInfo>();
+            var viewModel = this.DataContext as PackageWizardViewModel;
+            ObservableCollection<DirectoryInfo> selectedDirectories = new ObservableCollection<DirectoryInfo>();
             foreach (var item in datagrid.SelectedItems)
             {
-                lt.Add(item as DirectoryInfo);
+                selectedDirectories.Add(item as DirectoryInfo);
             }
-            test.SelectedDirectories = lt;
+            viewModel.SelectedDirectories = selectedDirectories;
         }
 
 
@@ -142,7 +142,7 @@ namespace PSADTPackageWizard.View.UserControls
                 {
                     if (this.Visibility == Visibility.Visible)
                     {
-                        Keyboard.Focus((IInputElement)this);
+                        Keyboard.Focus(this);
                     }
                 }
             };
@@ -183,12 +183,10 @@ namespace PSADTPackageWizard.View.UserControls
 
         private void ApplicationVariables_TextChanged(object sender, RoutedEventArgs e)
         {
-            string test = "";
         }
 
         private void appVendorComboBox_TextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
         {
-            string testvalue = "";
         }
     }
 }

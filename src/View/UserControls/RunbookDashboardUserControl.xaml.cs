@@ -22,8 +22,8 @@ namespace PSADTPackageWizard.View.UserControls
         private void Expander_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             var viewModel = this.DataContext as RunbookDashboardViewModel;
-            var mainWindow = viewModel.ParentViewModel as MainWindowViewModel;
-            var runbookViewModel = mainWindow.ChildViewModels["RunbooksViewModel"] as RunbooksViewModel;
+            var mainViewModel = viewModel.ParentViewModel as MainWindowViewModel;
+            var runbookViewModel = mainViewModel.ChildViewModels["RunbooksViewModel"] as RunbooksViewModel;
             runbookViewModel.ShowRunbookExecutionCommand.Execute((sender as Expander).DataContext);
         }
 
@@ -34,8 +34,8 @@ namespace PSADTPackageWizard.View.UserControls
         private void ItemsControl_PreviewMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             var viewModel = this.DataContext as RunbookDashboardViewModel;
-            var mainWindow = viewModel.ParentViewModel as MainWindowViewModel;
-            var runbookViewModel = mainWindow.ChildViewModels["RunbooksViewModel"] as RunbooksViewModel;
+            var mainViewModel = viewModel.ParentViewModel as MainWindowViewModel;
+            var runbookViewModel = mainViewModel.ChildViewModels["RunbooksViewModel"] as RunbooksViewModel;
             runbookViewModel.ShowRunbookExecutionCommand.Execute((sender as ItemsControl).DataContext);
         }
     }

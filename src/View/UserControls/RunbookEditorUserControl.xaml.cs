@@ -179,13 +179,11 @@ namespace PSADTPackageWizard.View.UserControls
                     // Set first so the mouse handlers ignore events raised while the drag runs.
                     _isDragging = true;
 
-                    // Get the source TreeViewItem.
-                    TreeViewItem tvi = this.sourceItem as TreeViewItem;
-                    UserControl rootGrid = FindParent<UserControl>(this.sourceUIElement);
+                    UserControl parentUserControl = FindParent<UserControl>(this.sourceUIElement);
                     // The whole control accepts the drag so PreviewDragOver fires anywhere over it
                     // and the popup can follow the cursor.
-                    rootGrid.AllowDrop = true;
-                    rootGrid.PreviewDragOver += new DragEventHandler(dragScope_PreviewDragOver);
+                    parentUserControl.AllowDrop = true;
+                    parentUserControl.PreviewDragOver += new DragEventHandler(dragScope_PreviewDragOver);
 
                     // The currently selected object will follow the mouse, as if it is part of the mouse.
                     dragPopup = (sender as TreeView).FindResource("packageDragPopup") as Popup;
@@ -203,10 +201,10 @@ namespace PSADTPackageWizard.View.UserControls
                     dragPopup.IsOpen = false;
                     dragPopup = null;
 
-                    rootGrid.AllowDrop = false;
+                    parentUserControl.AllowDrop = false;
                     // A new delegate for the same handler and target compares equal, so this
                     // removes the one added above.
-                    rootGrid.PreviewDragOver -= new DragEventHandler(dragScope_PreviewDragOver);
+                    parentUserControl.PreviewDragOver -= new DragEventHandler(dragScope_PreviewDragOver);
 
                     // Reset the drag manager.
                     this.ResetDragState();
@@ -312,9 +310,9 @@ namespace PSADTPackageWizard.View.UserControls
                     int draggedPackageIndex = viewModel.Runbook.Packages.IndexOf(draggedPackage);
                     viewModel.Runbook.Packages.Remove(draggedPackage);
 
-                    UserControl parentGrid = FindParent<UserControl>(this.sourceUIElement);
-                    parentGrid.AllowDrop = true;
-                    parentGrid.PreviewDragOver += new DragEventHandler(dragScope_PreviewDragOver);
+                    UserControl parentUserControl = FindParent<UserControl>(this.sourceUIElement);
+                    parentUserControl.AllowDrop = true;
+                    parentUserControl.PreviewDragOver += new DragEventHandler(dragScope_PreviewDragOver);
 
                     dragPopup = (sender as ListBox).FindResource("packageDragPopup") as Popup;
                     dragPopup.DataContext = this.sourceObject;
@@ -330,8 +328,8 @@ namespace PSADTPackageWizard.View.UserControls
                     dragPopup.IsOpen = false;
                     dragPopup = null;
 
-                    parentGrid.AllowDrop = false;
-                    parentGrid.PreviewDragOver -= new DragEventHandler(dragScope_PreviewDragOver);
+                    parentUserControl.AllowDrop = false;
+                    parentUserControl.PreviewDragOver -= new DragEventHandler(dragScope_PreviewDragOver);
 
                     // Reset the drag manager.
                     this.ResetDragState();
@@ -348,14 +346,11 @@ namespace PSADTPackageWizard.View.UserControls
         /// </summary>
         private void ListBox_DragOver(object sender, DragEventArgs e)
         {
-            ListBox _listBox = sender as ListBox;
+            ListBox listBox = sender as ListBox;
 
             // Check to see if this is the correct data
             if (e.Data.GetDataPresent(typeof(Model.Package)))
             {
-                Model.Package draggedData = e.Data.GetData(typeof(Model.Package)) as Model.Package;
-                RunbookEditorViewModel viewModel = this.DataContext as RunbookEditorViewModel;
-
                 // Obtain the ListViewItem under the DragEventArgs position
                 HitTestResult result = VisualTreeHelper.HitTest(sender as ListBox, e.GetPosition(sender as ListBox));
                 if (result.VisualHit != null)
@@ -394,12 +389,11 @@ namespace PSADTPackageWizard.View.UserControls
                     else if (lb != null)
                     {
                         // Only bother looking if the list has data.
-                        if (_listBox.Items.Count > 0)
+                        if (listBox.Items.Count > 0)
                         {
                             // Over the list's empty space the last item gets the highlight, so the
                             // drop position is taken relative to that item.
-                            ListBoxItem newLvi = _listBox.ItemContainerGenerator.ContainerFromIndex(_listBox.Items.Count - 1) as ListBoxItem;
-                            lvi = newLvi;
+                            lvi = listBox.ItemContainerGenerator.ContainerFromIndex(listBox.Items.Count - 1) as ListBoxItem;
                             if (_lastDragOverItem != lvi)
                             {
                                 if (_lastDragOverItem != null)

@@ -45,8 +45,6 @@ namespace PSADTPackageWizard.View.UserControls
             // Selects the item under the right click so a context menu acts on it. Marking the
             // event handled stops the tree from processing the press any further.
             TreeViewItem treeViewItem = VisualUpwardSearch(e.OriginalSource as DependencyObject);
-            TreeView tree = sender as TreeView;
-
             if (treeViewItem != null)
             {
                 treeViewItem.IsSelected = true;
@@ -63,7 +61,6 @@ namespace PSADTPackageWizard.View.UserControls
         }
         private void runbookLibraryExpander_Collapsed(object sender, RoutedEventArgs e)
         {
-            Expander expander = sender as Expander;
             // Auto lets the column shrink to the collapsed expander instead of keeping its earlier
             // width.
             runbookLibraryColumn.Width = GridLength.Auto;
