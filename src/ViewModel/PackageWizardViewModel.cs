@@ -957,9 +957,10 @@ namespace PSADTPackageWizard.ViewModel
                 await DialogManager.ShowMessageAsync(Application.Current.MainWindow as MahApps.Metro.Controls.MetroWindow, "Error", $"The Package {CurrentPackage.PackageName} hasn't been successfully saved!" + System.Environment.NewLine + "Error message: " + error.Message);
                 // After a failed save, the partly written package folder is deleted so a broken
                 // package is not left in the library. This uses the name that was being saved,
-                // including any suffix; the package's own existing folder is kept.
+                // including any suffix; the package's own existing folder is kept, and so is the
+                // container folder when no package name was given.
                 var packagePath = Path.Combine(CurrentPackage.Container.Directory.FullName, CurrentPackage.PackageName);
-                if (System.IO.Directory.Exists(packagePath) && !string.Equals(packagePath, CurrentPackage.Identity.Path, StringComparison.OrdinalIgnoreCase))
+                if (!string.IsNullOrWhiteSpace(CurrentPackage.PackageName) && System.IO.Directory.Exists(packagePath) && !string.Equals(packagePath, CurrentPackage.Identity.Path, StringComparison.OrdinalIgnoreCase))
                 {
                     System.IO.Directory.Delete(packagePath, true);
                 }
